@@ -1,0 +1,450 @@
+/*
+ * Keeps a named settings file of key=value lines in a Config folder under the user's profile. The
+ * constructor loads the file into two parallel lists, and SaveToFile, which Dispose also calls,
+ * writes the lists back. Typed readers and writers all go through ReadKeyStr and WriteKeyStr, and
+ * reading a missing key stores its default so the next save writes it out. The form helpers store
+ * a window's location and size under fixed keys and restore them with minimum sizes applied, and
+ * text blocks live in separate .txt files beside the .cfg file.
+ */
+using System;
+using System.Collections;
+using System.Data.Common;
+using System.Drawing;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+public class ConfigFile : IDisposable
+{
+	private String name;
+
+	private String cfg_path;
+
+	private String cfg_file;
+
+	/// <summary>
+	/// Parallel with cfg_values: the key at an index belongs to the value at the same index, so
+	/// every add or remove touches both lists.
+	/// </summary>
+	private ArrayList cfg_keys;
+
+	private ArrayList cfg_values;
+
+	private Point cfg_form_location;
+
+	private Size cfg_form_size;
+
+	private Utils utils;
+
+	public ConfigFile(String filename)
+	{
+		String[] array = null;
+		StreamReader streamReader = null;
+		char[] separator;
+		String text = null;
+		String line = null;
+		StreamWriter streamWriter = null;
+		name = filename;
+
+		// The config folder sits at a fixed place under the user's profile and is created on first
+		// use, so later saves can write into it.
+		string path = System.Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "\\" + "Priledor\\PF1_FUD\\";
+		String path2 = path;
+		String path3 = "Config\\";
+		cfg_path = path2 + path3;
+		bool flag = !Directory.Exists(cfg_path);
+		if (flag)
+		{
+			Directory.CreateDirectory(cfg_path);
+		}
+		cfg_file = cfg_path + filename;
+		// Any extension on the given name is replaced, so "Main" and "Main.ini" both map to
+		// Main.cfg.
+		cfg_file = Path.ChangeExtension(cfg_file, "cfg");
+		bool flag2 = !File.Exists(cfg_file);
+		if (flag2)
+		{
+			streamWriter = File.CreateText(cfg_file);
+			streamWriter.Close();
+		}
+		cfg_keys = new ArrayList();
+		cfg_values = new ArrayList();
+		// If opening fails the lists stay empty and the object is still usable, and a later save
+		// rewrites the file from whatever keys are added.
+		try
+		{
+			streamReader = File.OpenText(cfg_file);
+		}
+		catch (Exception ex)
+		{
+			line = ex.Message;
+			text = "Unable to OPEN config file - " + name + "\r\n" + line;
+			MessageBox.Show(text, "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			return;
+		}
+		while (!streamReader.EndOfStream)
+		{
+			line = streamReader.ReadLine();
+			separator = new char[]
+			{
+			'=',
+			'\u0002'
+			};
+			array = line.Split(separator);
+			bool flag3 = array.Length == 2;
+			if (flag3)
+			{
+				array[0] = array[0].Trim();
+				array[1] = array[1].Trim();
+				// Lines with an empty key or value are skipped, and a key containing "//" marks a
+				// comment line.
+				bool flag4 = array[0] != "" && array[1] != "" && !array[0].Contains("//");
+				if (flag4)
+				{
+					cfg_keys.Add(array[0]);
+					cfg_values.Add(array[1]);
+				}
+			}
+		}
+		if (streamReader != null)
+		{
+			streamReader.Close();
+		}
+		GC.KeepAlive(this);
+	}
+
+	private void DisposeManaged()
+	{
+		// Saving here is what persists changes, so settings written after the last explicit save
+		// are kept only if Dispose runs.
+		SaveToFile();
+		IDisposable disposable = cfg_keys as IDisposable;
+		if (disposable != null)
+		{
+			disposable.Dispose();
+		}
+		IDisposable disposable2 = cfg_values as IDisposable;
+		if (disposable2 != null)
+		{
+			disposable2.Dispose();
+		}
+		GC.KeepAlive(this);
+	}
+
+	/// <summary>
+	/// An unknown key is added with its default, so reading alone is enough for the key to appear
+	/// in the saved file.
+	/// </summary>
+	public String ReadKeyStr(String key, String default_value)
+	{
+		String text = null;
+		int num = cfg_keys.IndexOf(key);
+		bool flag = num != -1;
+		if (flag)
+		{
+			text = cfg_values[num].ToString();
+		}
+		else
+		{
+			text = default_value;
+			cfg_keys.Add(key);
+			cfg_values.Add(text);
+		}
+		GC.KeepAlive(this);
+		return text;
+	}
+
+	public int ReadKeyInt(String key, int default_value)
+	{
+		// The default goes through the same string path as stored values; a stored value that is
+		// not an integer makes Convert.ToInt32 throw FormatException.
+		int result = Convert.ToInt32(ReadKeyStr(key, Convert.ToString(default_value)));
+		GC.KeepAlive(this);
+		return result;
+	}
+
+	public float ReadKeyFloat(String key, float default_value)
+	{
+		// Conversion both ways uses the current culture, so a value saved as "1,5" under one
+		// culture may not parse under another.
+		float result = Convert.ToSingle(ReadKeyStr(key, Convert.ToString(default_value)));
+		GC.KeepAlive(this);
+		return result;
+	}
+
+	public String[] ReadTextLines(String text_block_name)
+	{
+		ArrayList arrayList = null;
+		String[] array = null;
+		String path = null;
+		// Text blocks are stored as "<name> - <block>.txt" in the config folder, and null is
+		// returned when Utils_File.File_Text_ReadAll yields null.
+		path = cfg_path + "\\" + name + " - " + text_block_name + ".txt";
+		arrayList = Utils_File.File_Text_ReadAll(path);
+		bool flag = arrayList != null;
+		if (flag)
+		{
+			array = (String[])arrayList.ToArray(typeof(String));
+			GC.KeepAlive(this);
+		}
+		else
+		{
+			GC.KeepAlive(this);
+			array = null;
+		}
+		return array;
+	}
+
+	public void WriteKeyStr(String key, String value)
+	{
+		// A null value is stored as an empty string, which the constructor skips on the next load,
+		// so such a key does not survive a save and reload.
+		bool flag = value == null;
+		if (flag)
+		{
+			value = "";
+		}
+		int num = cfg_keys.IndexOf(key);
+		bool flag2 = num != -1;
+		if (flag2)
+		{
+			// A changed value is removed and re-added, which moves the key to the end of the list
+			// and so to the end of the saved file; an unchanged value keeps its place.
+			bool flag3 = cfg_values[num] == null;
+			if (flag3)
+			{
+				cfg_keys.RemoveAt(num);
+				cfg_values.RemoveAt(num);
+				cfg_keys.Add(key);
+				cfg_values.Add(value);
+			}
+			else
+			{
+				bool flag4 = cfg_values[num].ToString() != value;
+				if (flag4)
+				{
+					cfg_keys.RemoveAt(num);
+					cfg_values.RemoveAt(num);
+					cfg_keys.Add(key);
+					cfg_values.Add(value);
+				}
+			}
+		}
+		else
+		{
+			cfg_keys.Add(key);
+			cfg_values.Add(value);
+		}
+		GC.KeepAlive(this);
+	}
+
+	public void WriteKeyInt(String key, int value)
+	{
+		WriteKeyStr(key, Convert.ToString(value));
+		GC.KeepAlive(this);
+	}
+
+	public void WriteKeyBool(String key, [MarshalAs(UnmanagedType.U1)] bool value)
+	{
+		WriteKeyStr(key, Convert.ToString(value));
+		GC.KeepAlive(this);
+	}
+
+	public void WriteKeyFloat(String key, float value)
+	{
+		WriteKeyStr(key, Convert.ToString(value));
+		GC.KeepAlive(this);
+	}
+
+	public void WriteKeysForm(Form form)
+	{
+		// The form is first passed to utils.AutoScale_Form_Undo, and only then are its location
+		// and size read.
+		utils.AutoScale_Form_Undo(form);
+		Point location = form.Location;
+		cfg_form_location = location;
+		int x = cfg_form_location.X;
+		WriteKeyInt("Form_location.X", x);
+		int y = cfg_form_location.Y;
+		WriteKeyInt("Form_location.Y", y);
+		Size size = form.Size;
+		cfg_form_size = size;
+		Size maximumSize = form.MaximumSize;
+		// A zero maximum dimension means no limit; otherwise the stored size is clamped, e.g. a
+		// width of 1200 with MaximumSize.Width 1000 is saved as 1000.
+		bool flag = maximumSize.Width != 0 && cfg_form_size.Width > maximumSize.Width;
+		if (flag)
+		{
+			cfg_form_size.Width = maximumSize.Width;
+		}
+		bool flag2 = maximumSize.Height != 0 && cfg_form_size.Height > maximumSize.Height;
+		if (flag2)
+		{
+			cfg_form_size.Height = maximumSize.Height;
+		}
+		int width2 = cfg_form_size.Width;
+		WriteKeyInt("Form_size.Width", width2);
+		int height = cfg_form_size.Height;
+		WriteKeyInt("Form_size.Height", height);
+		GC.KeepAlive(this);
+	}
+
+	public void WriteTextLines(String text_block_name, String[] lines)
+	{
+		StreamWriter streamWriter = null;
+		String text = null;
+		text = cfg_path + "\\" + name + " - " + text_block_name;
+		streamWriter = utils.File_Text_CreateStreamWriter(text, "txt", false);
+		utils.File_Text_StreamWriter_AddLines(streamWriter, lines);
+		streamWriter.Close();
+		GC.KeepAlive(this);
+	}
+
+	public Size ReadKeysFormSize(Size min)
+	{
+		// The minimum doubles as the default: with min 300x300 and a stored width of 250, the
+		// width is raised to 300.
+		int width = min.Width;
+		cfg_form_size.Width = ReadKeyInt("Form_size.Width", width);
+		int height3 = min.Height;
+		cfg_form_size.Height = ReadKeyInt("Form_size.Height", height3);
+		bool flag = cfg_form_size.Width < min.Width;
+		if (flag)
+		{
+			cfg_form_size.Width = min.Width;
+		}
+		bool flag2 = cfg_form_size.Height < min.Height;
+		if (flag2)
+		{
+			cfg_form_size.Height = min.Height;
+		}
+		GC.KeepAlive(this);
+		return cfg_form_size;
+	}
+
+	public Point ReadKeysFormLocation(Point defaults)
+	{
+		int x2 = defaults.X;
+		cfg_form_location.X = ReadKeyInt("Form_location.X", x2);
+		int y = defaults.Y;
+		cfg_form_location.Y = ReadKeyInt("Form_location.Y", y);
+		GC.KeepAlive(this);
+		return cfg_form_location;
+	}
+
+	public void ReadKeysForm(Form form)
+	{
+		// Defaults are 300x300 at (0,0) when no keys are stored; only the width is further raised
+		// to the form's MinimumSize, and only when that width is nonzero.
+		Size size = new Size(300, 300);
+		Size size2 = ReadKeysFormSize(size);
+		cfg_form_size = size2;
+		Point point = new Point(0, 0);
+		Point point2 = ReadKeysFormLocation(point);
+		cfg_form_location = point2;
+		Size minimumSize = form.MinimumSize;
+		bool flag = minimumSize.Width != 0;
+		if (flag)
+		{
+			bool flag2 = cfg_form_size.Width < minimumSize.Width;
+			if (flag2)
+			{
+				cfg_form_size.Width = minimumSize.Width;
+			}
+		}
+		// Manual start position makes Windows Forms honour the assigned Location, which
+		// utils.Form_EnsureLocationIsOnScreen then checks before the size is applied.
+		form.StartPosition = FormStartPosition.Manual;
+		form.Location = cfg_form_location;
+		utils.Form_EnsureLocationIsOnScreen(form);
+		Size size3 = cfg_form_size;
+		form.Size = size3;
+		GC.KeepAlive(this);
+	}
+
+	public void RemoveAllKeysContaining(String key)
+	{
+		bool flag = true;
+		int num = 0;
+		bool flag2 = false;
+		String text = null;
+		// Removing at num shifts the next key into num, which the loop then steps past, so the
+		// pass repeats until a full pass removes nothing.
+		do
+		{
+			flag2 = false;
+			for (num = 0; num < cfg_keys.Count; num++)
+			{
+				text = Convert.ToString(cfg_keys[num]);
+				// Any key containing the text as a substring is removed, so "Form" also removes
+				// "Form_location.X".
+				bool flag3 = text.Contains(key) == flag;
+				if (flag3)
+				{
+					cfg_keys.RemoveAt(num);
+					cfg_values.RemoveAt(num);
+					flag2 = true;
+				}
+			}
+		}
+		while (flag2 == flag);
+		GC.KeepAlive(this);
+	}
+
+	public void SaveToFile()
+	{
+		bool flag = true;
+		int num = 0;
+		StreamWriter streamWriter = null;
+		String text = null;
+		String text2 = null;
+		bool flag2 = !Directory.Exists(cfg_path);
+		if (flag2)
+		{
+			Directory.CreateDirectory(cfg_path);
+		}
+		// The old file is deleted and rewritten in list order, one key=value line per entry.
+		bool flag3 = File.Exists(cfg_file) == flag;
+		if (flag3)
+		{
+			File.Delete(cfg_file);
+		}
+		try
+		{
+			streamWriter = File.CreateText(cfg_file);
+		}
+		catch (Exception ex)
+		{
+			String text5 = ex.Message;
+			text = "Unable to CREATE config file - " + name + "\r\n" + text5;
+			MessageBox.Show(text, "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			GC.KeepAlive(this);
+			return;
+		}
+		while (num < cfg_keys.Count)
+		{
+			String text6 = cfg_values[num].ToString();
+			text2 = "=";
+			text = cfg_keys[num].ToString() + text2 + text6;
+			streamWriter.WriteLine(text);
+			num++;
+		}
+		streamWriter.Close();
+		GC.KeepAlive(this);
+	}
+
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	{
+		if (disposing)
+		{
+			DisposeManaged();
+		}
+	}
+
+	public void Dispose()
+	{
+		Dispose(true);
+		GC.SuppressFinalize(this);
+		GC.KeepAlive(this);
+	}
+}

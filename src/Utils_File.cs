@@ -1,0 +1,149 @@
+/*
+ * Static file helpers: the shorter Filename_GetList and File_Copy overloads fill in defaults and
+ * forward to fuller overloads, and Filename_GetExtension finds a file's extension by listing its
+ * folder. The Zip helpers wrap a DotNetZip ZipFile for create, add and save, in that order. The
+ * instance exists only for the IDisposable pattern and holds no state.
+ */
+using System;
+using System.Data.Common;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Ionic.Zip;
+
+public partial class Utils_File : IDisposable
+{
+	public Utils_File()
+	{
+	}
+
+	private void DisposeManaged()
+	{
+	}
+
+	/// <summary>
+	/// Defaults to every file ("*"), with neither the folder path nor the extension kept in the
+	/// returned names.
+	/// </summary>
+	public static String[] Filename_GetList(String path)
+	{
+		String[] array = Filename_GetList(path, "*", FileKeepPath.NO, FileKeepExt.NO);
+		return array;
+	}
+
+	public static String[] Filename_GetList(String path, String extension)
+	{
+		String[] array = Filename_GetList(path, extension, FileKeepPath.NO, FileKeepExt.NO);
+		return array;
+	}
+
+	public static String[] Filename_GetList(String path, FileKeepPath file_keep_path, FileKeepExt file_keep_ext)
+	{
+		String[] array = Filename_GetList(path, "*", file_keep_path, file_keep_ext);
+		return array;
+	}
+
+	public static String Filename_GetExtension(String path_and_filename)
+	{
+		String filename = Path.GetFileName(path_and_filename);
+		String result = Filename_GetExtension(Path.GetDirectoryName(path_and_filename), filename);
+		return result;
+	}
+
+	/// <summary>
+	/// Lists the folder with extensions kept and returns the extension, dot included, of the first
+	/// entry whose name without extension equals filename, compared case-sensitively; e.g. "report"
+	/// with "report.pdf" in the folder gives ".pdf". Returns null when either argument is null or
+	/// nothing matches.
+	/// </summary>
+	public static String Filename_GetExtension(String path, String filename)
+	{
+		String text3;
+		if (path == null || filename == null)
+		{
+			text3 = null;
+		}
+		else
+		{
+			String text = null;
+			String[] array = null;
+			array = Filename_GetList(path, FileKeepPath.NO, FileKeepExt.YES);
+			bool flag3 = array != null;
+			if (flag3)
+			{
+				for (int i = 0; i < array.Length; i++)
+				{
+					bool flag4 = String.Compare(filename, Path.GetFileNameWithoutExtension(array[i])) == 0;
+					if (flag4)
+					{
+						text = Path.GetExtension(array[i]);
+						break;
+					}
+				}
+			}
+			text3 = text;
+		}
+		return text3;
+	}
+
+	[return:MarshalAs(UnmanagedType.U1)]
+	public static bool File_Copy(String src_path, String src_filename, String dest_path)
+	{
+		// Passes null as the fourth argument of the fuller overload.
+		return File_Copy(src_path, src_filename, dest_path, null);
+	}
+
+	[return:MarshalAs(UnmanagedType.U1)]
+	public static bool File_Copy(String src_path_and_filename, String dest_path)
+	{
+		String text = null;
+		String text2 = null;
+		text = Path.GetDirectoryName(src_path_and_filename);
+		text2 = Path.GetFileName(src_path_and_filename);
+		return File_Copy(text, text2, dest_path);
+	}
+
+	public static ZipFile Zip_Create()
+	{
+		ZipFile zipFile = new ZipFile();
+		return zipFile;
+	}
+
+	/// <summary>
+	/// A null path is ignored; DotNetZip's AddItem adds a file or, for a folder, its contents.
+	/// </summary>
+	public static void Zip_AddItem(ZipFile zip_file, String path)
+	{
+		bool flag = path != null;
+		if (flag)
+		{
+			zip_file.AddItem(path);
+		}
+	}
+
+	/// <summary>
+	/// Nothing is written when the target name is null.
+	/// </summary>
+	public static void Zip_Save(ZipFile zip_file, String path_and_filename)
+	{
+		bool flag = path_and_filename != null;
+		if (flag)
+		{
+			zip_file.Save(path_and_filename);
+		}
+	}
+
+	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	{
+		if (disposing)
+		{
+			DisposeManaged();
+		}
+	}
+
+	public void Dispose()
+	{
+		Dispose(true);
+		GC.SuppressFinalize(this);
+	}
+}
