@@ -45,6 +45,7 @@ public class ConfigFile : IDisposable
 		String line = null;
 		StreamWriter streamWriter = null;
 		name = filename;
+		utils = new Utils();
 
 		// The config folder sits at a fixed place under the user's profile and is created on first
 		// use, so later saves can write into it.
@@ -152,6 +153,14 @@ public class ConfigFile : IDisposable
 		}
 		GC.KeepAlive(this);
 		return text;
+	}
+
+	public bool ReadKeyBool(String key, [MarshalAs(UnmanagedType.U1)] bool default_value)
+	{
+		// Reads back the "True" or "False" that WriteKeyBool stores.
+		bool result = Convert.ToBoolean(ReadKeyStr(key, Convert.ToString(default_value)));
+		GC.KeepAlive(this);
+		return result;
 	}
 
 	public int ReadKeyInt(String key, int default_value)

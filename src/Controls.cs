@@ -15,6 +15,8 @@ using System.Drawing;
 using System.Drawing.Text;
 using System.Drawing.Imaging;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Resources;
 //
 using System.Windows.Forms;
 
@@ -351,6 +353,51 @@ public partial class Utils_Graphics
         }
     }
 
+
+    /// <summary>
+    /// Finds the resx among this assembly's embedded resources by its bare name, so
+    /// "CSM_MSVS_Library" finds "CSM_MSVS_Library.resources" or "<namespace>.CSM_MSVS_Library.resources",
+    /// and returns the named object from it. A missing resx or object gives null.
+    /// </summary>
+    public static Object Resource_GetObject(string resx_name, string object_name)
+    {
+        Assembly assembly = typeof(Utils_Graphics).Assembly;
+        foreach (string resource_name in assembly.GetManifestResourceNames())
+        {
+            if (resource_name == resx_name + ".resources" || resource_name.EndsWith("." + resx_name + ".resources"))
+            {
+                ResourceManager resource_manager = new ResourceManager(Path.GetFileNameWithoutExtension(resource_name), assembly);
+                return resource_manager.GetObject(object_name);
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Loads a resource image, an Image or the bytes of one, resized to size with its aspect ratio
+    /// kept; Size.Empty keeps its own size. A missing image gives null.
+    /// </summary>
+    public static Image Image_LoadFromResx(string resx_name, string image_name, Size size)
+    {
+        Object o = Resource_GetObject(Path.GetFileNameWithoutExtension(resx_name), Path.GetFileNameWithoutExtension(image_name));
+        Image image = o as Image;
+        Byte[] bytes = o as Byte[];
+
+        if (image == null && bytes != null)
+        {
+            image = Image.FromStream(new MemoryStream(bytes));
+        }
+        return Image_Resize(image, size, UG_KEEP_ASPECT_RATIO.YES);
+    }
+
+    public static SizeF String_MeasureSize(string text, Font font)
+    {
+        using (Bitmap bitmap = new Bitmap(1, 1))
+        using (Graphics graphics = Graphics.FromImage(bitmap))
+        {
+            return graphics.MeasureString(text, font);
+        }
+    }
 
     //##############################################################################
     public static Image Image_LoadFromResx(string resx_name, string image_name)

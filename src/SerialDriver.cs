@@ -535,6 +535,25 @@ partial class SerialDriver : IDisposable
   // JALRATIA_L1_Maintenance (transparent usb-serial-port mode)
   //-------------------------------------------------------------
 
+  /// <summary>
+  /// JalratiaL1Maintenance_GetNext4Symbol : up to four received bytes, each as a one character
+  /// string. Slots past the bytes that have arrived stay empty strings, which the packet
+  /// processing appends as nothing, so the worker never blocks here waiting for data.
+  /// </summary>
+  private string[] JalratiaL1Maintenance_GetNext4Symbol()
+  {
+    string[] symbols = new string[] { "", "", "", "" };
+    int index;
+    //
+    for( index = 0; ( index < 4 ) && ( serial_port.BytesToRead > 0 ); index++ )
+    {
+      symbols[index] = Convert.ToString( (char)serial_port.ReadByte() );
+    } // for
+    return( symbols );
+  } // JalratiaL1Maintenance_GetNext4Symbol()
+
+  //-------------------------------------------------------------
+
   private void JalratiaL1Maintenance_PacketsProcess()
   {
     int string_idx;
@@ -1168,6 +1187,25 @@ partial class SerialDriver : IDisposable
     } // while(length-- > 0)
     return( USE1 );
   } // Rx_Terminator_CheckForMatch()
+
+  //-------------------------------------------------------------
+  /// <summary>
+  /// WriteDataToPort : Send count bytes of data from offset
+  /// </summary>
+  private void WriteDataToPort(byte[] data, int offset, int count)
+  {
+    // A failed write, such as one that times out after 500 ms, is logged and its bytes are
+    // dropped; the receive that follows then times out and reports ERROR.
+    try
+    {
+      serial_port.Write(data, offset, count);
+    }
+    catch (Exception e)
+    {
+      status_log.Add("WriteDataToPort() - Exception");
+      status_log.Add(e.Message);
+    } // try/catch
+  } // WriteDataToPort()
 
   //-------------------------------------------------------------
   /// <summary>

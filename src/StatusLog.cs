@@ -909,6 +909,19 @@ public partial class StatusLog : IDisposable
 
 	// ============================================================================	
 
+	private void DisposeResources()
+	{
+		// The window state is saved before the form goes, since Config_Save reads it.
+		Thread1.CancelAsync();
+		Config_Save();
+		debug_log_file.Dispose();
+		cfg_file.Dispose();
+		form.Dispose();
+		GC.KeepAlive(this);
+	}
+
+	// ============================================================================	
+
 	protected virtual void Dispose(bool disposing)
 	{
 		if(disposing)

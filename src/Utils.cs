@@ -553,6 +553,30 @@ public partial class Utils : IDisposable
         return (Convert_ucArray_To_Int(uc_array, idx, 2, SIGNED.NO, Endian.BIG));
     }
 
+    /// <summary>
+    /// Reads length bytes (1 to 4) from idx as one integer in the given byte order. SIGNED.YES
+    /// extends the sign from the top bit of the bytes read. Example: { 0xFF, 0xFE } big-endian
+    /// gives 0xFFFE unsigned and -2 signed. A null array or a range past its end gives 0.
+    /// </summary>
+    public static int Convert_ucArray_To_Int(byte[] uc_array, int idx, int length, SIGNED signed, Endian endian)
+    {
+        int i;
+        int result = 0;
+
+        if (uc_array == null || length < 1 || length > 4 || (idx + length) > uc_array.Length) return (0);
+
+        for (i = 0; i < length; i = i + 1)
+        {
+            if (endian == Endian.BIG) result = (result << 8) | uc_array[idx + i];
+            else result = (result << 8) | uc_array[idx + length - 1 - i];
+        }
+        if (signed == SIGNED.YES && length < 4 && (result & (0x80 << ((length - 1) * 8))) != 0)
+        {
+            result = result - (0x1 << (length * 8));
+        }
+        return (result);
+    }
+
     //--------------------------
     //String_Handling
     //--------------------------
@@ -1768,6 +1792,33 @@ public partial class Utils : IDisposable
         return stream;
     }
 
+    public static byte[] File_Binary_ReadAll(string path_and_filename)
+    {
+        return (File.ReadAllBytes(path_and_filename));
+    }
+
+    /// <summary>
+    /// Opens a text reader for path\filename. On failure it shows an error box and returns null,
+    /// as the writer does.
+    /// </summary>
+    public StreamReader File_Text_CreateStreamReader(string path, string filename)
+    {
+        StreamReader fileReader = null;
+
+        if (!path.EndsWith("\\")) path = path + "\\";
+
+        try
+        {
+            fileReader = new StreamReader(path + filename);
+        }
+        catch (Exception e)
+        {
+            MessageBox.Show("Unable to OPEN file to READ - " + path + filename + "\r\n\r\n" + e.Message, "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
+        return (fileReader);
+    }
+
     /// <summary>
     /// Same name swap as the writer overload: the directory is passed first and the file name
     /// second to the two-argument File_Text_CreateStreamReader.
@@ -1951,6 +2002,11 @@ public partial class Utils : IDisposable
 	//--------------------------
 	//--------------------------
 
+    public static DriveInfo[] Drives_GetList()
+    {
+        return (DriveInfo.GetDrives());
+    }
+
     public static String Drives_GetRootDirectory_By_VolumeLabel(string volume_label)
     {
         // Returns the root name, such as "E:\", of the first ready drive whose volume label equals
@@ -1995,6 +2051,21 @@ public partial class Utils : IDisposable
         form.Location = point;
         point.X = point.X - 1;
         form.Location = point;
+    }
+
+    /// <summary>
+    /// A form whose top-left corner lies on no screen, for example one saved on a monitor that has
+    /// since been unplugged, is moved to the top-left of the primary screen's working area.
+    /// </summary>
+    public void Form_EnsureLocationIsOnScreen(Form form)
+    {
+        if (form == null) return;
+
+        foreach (Screen screen in Screen.AllScreens)
+        {
+            if (screen.WorkingArea.Contains(form.Location)) return;
+        }
+        form.Location = Screen.PrimaryScreen.WorkingArea.Location;
     }
 
 
@@ -2119,6 +2190,11 @@ public partial class Utils : IDisposable
         DateTime.TryParseExact(date_time_str, format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out result);
 
         return (result);
+    }
+
+    public string DateTime_GetCurrent(string format)
+    {
+        return (DateTime.Now.ToString(format));
     }
 
     //---
@@ -2482,6 +2558,21 @@ public partial class Utils : IDisposable
         return (System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
     }
 
+    /// <summary>
+    /// Reads this machine's user domain and computer name. Nothing here has a VPN key or the
+    /// special flag to read, so they stay empty and false.
+    /// </summary>
+    public Sys_Info System_Information()
+    {
+        Sys_Info sys_info = new Sys_Info();
+
+        sys_info.the_special = false;
+        sys_info.user_domain_name = Environment.UserDomainName;
+        sys_info.vpn_key = "";
+        sys_info.computer_name = Environment.MachineName;
+        return (sys_info);
+    }
+
     //..........
     //! Restricted ACCESS Option
     //..........
@@ -2548,6 +2639,11 @@ public partial class Utils : IDisposable
 
         // With other instances still running, the folder and their markers are left in place.
         if (process_names.Length == 1) Directory_RemoveRecursive(tracker_path);
+    }
+
+    public void Directory_RemoveRecursive(string path)
+    {
+        if (Directory.Exists(path) == true) Directory.Delete(path, true);
     }
 
     public string Application_InstanceNumber_GetSuffix()
@@ -2664,6 +2760,20 @@ public partial class Utils : IDisposable
             ports[i] = str; //Replace
         }
         return (ports);
+    }
+
+    /// <summary>
+    /// A new list holding each item once, where it first appears.
+    /// </summary>
+    public static ArrayList ArrayList_RemoveDuplicates(ArrayList list)
+    {
+        ArrayList unique = new ArrayList();
+
+        foreach (Object item in list)
+        {
+            if (unique.Contains(item) == false) unique.Add(item);
+        }
+        return (unique);
     }
 
     public int Progress_ScaleTo1000(int progress_now, int progress_max)

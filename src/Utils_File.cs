@@ -5,6 +5,7 @@
  * instance exists only for the IDisposable pattern and holds no state.
  */
 using System;
+using System.Collections;
 using System.Data.Common;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -41,6 +42,40 @@ public partial class Utils_File : IDisposable
 	{
 		String[] array = Filename_GetList(path, "*", file_keep_path, file_keep_ext);
 		return array;
+	}
+
+	/// <summary>
+	/// Lists the files in path whose extension is the given one ("*" for any), sorted by name,
+	/// each with its folder path and its extension only where asked. A null argument or a missing
+	/// folder gives null.
+	/// </summary>
+	public static String[] Filename_GetList(String path, String extension, FileKeepPath file_keep_path, FileKeepExt file_keep_ext)
+	{
+		String[] array = null;
+		if (path == null || extension == null || !Directory.Exists(path))
+		{
+			return null;
+		}
+		array = Directory.GetFiles(path, (extension == "*") ? "*" : "*." + extension);
+		Array.Sort(array);
+		for (int i = 0; i < array.Length; i++)
+		{
+			if (file_keep_path == FileKeepPath.NO)
+			{
+				array[i] = Path.GetFileName(array[i]);
+			}
+			if (file_keep_ext == FileKeepExt.NO)
+			{
+				array[i] = Path.ChangeExtension(array[i], null);
+			}
+		}
+		return array;
+	}
+
+	[return:MarshalAs(UnmanagedType.U1)]
+	public static bool Filename_Exists(String path_and_filename)
+	{
+		return File.Exists(path_and_filename);
 	}
 
 	public static String Filename_GetExtension(String path_and_filename)
@@ -101,6 +136,55 @@ public partial class Utils_File : IDisposable
 		text = Path.GetDirectoryName(src_path_and_filename);
 		text2 = Path.GetFileName(src_path_and_filename);
 		return File_Copy(text, text2, dest_path);
+	}
+
+	/// <summary>
+	/// Copies src_path\src_filename into dest_path, under dest_filename or, when that is null, under
+	/// the same name, replacing a file already there. Returns false when the copy fails.
+	/// </summary>
+	[return:MarshalAs(UnmanagedType.U1)]
+	public static bool File_Copy(String src_path, String src_filename, String dest_path, String dest_filename)
+	{
+		if (dest_filename == null)
+		{
+			dest_filename = src_filename;
+		}
+		try
+		{
+			File.Copy(Path.Combine(src_path, src_filename), Path.Combine(dest_path, dest_filename), true);
+		}
+		catch (Exception)
+		{
+			return false;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Deletes path\filename if it is there.
+	/// </summary>
+	public static void File_Delete(String path, String filename)
+	{
+		String path_and_filename = Path.Combine(path, filename);
+		if (File.Exists(path_and_filename))
+		{
+			File.Delete(path_and_filename);
+		}
+	}
+
+	/// <summary>
+	/// Every line of a text file, or null when the file cannot be read.
+	/// </summary>
+	public static ArrayList File_Text_ReadAll(String path_and_filename)
+	{
+		try
+		{
+			return new ArrayList(File.ReadAllLines(path_and_filename));
+		}
+		catch (Exception)
+		{
+			return null;
+		}
 	}
 
 	public static ZipFile Zip_Create()

@@ -101,6 +101,13 @@ public class Custom_BackgroundWorker : BackgroundWorker
     }
     //---------------------------------------------------
     // custom function
+    public void Custom_AbortRequest()
+    {
+        custom_abort = true;
+        GC.KeepAlive(this);
+    }
+    //---------------------------------------------------
+    // custom function
     [return: MarshalAs(UnmanagedType.U1)]
     public bool Custom_WasAbortRequested()
     {
