@@ -57,8 +57,8 @@ public partial class PF1Port : IDisposable
     /// </summary>
     BackgroundWorker Thread1;
     /// <summary>
-    /// Set before RunWorkerAsync and cleared at the very end of RunWorkerCompleted, so it stays
-    /// true while Rx_Process handles the result.
+    /// Set before RunWorkerAsync and cleared as RunWorkerCompleted starts, before Rx_Process
+    /// handles the result and perhaps starts a retry's wait.
     /// </summary>
     bool thread_is_busy;
 
@@ -142,6 +142,11 @@ public partial class PF1Port : IDisposable
     void Thread1_RunWorkerCompleted(object sender,
                                     RunWorkerCompletedEventArgs e)
     {
+        // Cleared first, so that a retry started by Rx_Process can run a new wait. Status() keeps
+        // reporting RX_BUSY meanwhile, because status stays RX_BUSY until Rx_EndedWithStatus
+        // stores the final status.
+        thread_is_busy = false;
+
         // First, handle the case where an exception was thrown.
         if (e.Error != null)
         {
@@ -164,10 +169,6 @@ public partial class PF1Port : IDisposable
             // Process the received packet for possible errors
             Rx_Process((int)e.Result);
         }
-
-        // Cleared last, so Status() keeps reporting RX_BUSY until Rx_Process has stored the final
-        // status.
-        thread_is_busy = false;
     }
 
     /// <summary>
@@ -791,6 +792,59 @@ public partial class PF1Port : IDisposable
         return yn;
     }
 
+    // ------- PF1 PACKETS --------------------
+    //
+    // Every packet, command or reply, is one line of text:
+    //
+    //     <header>[ <parameters>] *<checksum>\r\n
+    //
+    // A command's header is its rule's tx_hdr, followed by the parameters it is given, if any. A
+    // reply's header is the rule's rx_hdr, and a reply carries as many parameters as the rule's
+    // rx_parms_qty, separated by ','. <checksum> is one byte: Checksum_Calculate over every byte
+    // before the " *", as ChecksumType.PARAMETERS when the packet carries parameters and
+    // ChecksumType.PLAIN when it does not. A unit that cannot carry out a command, or that gets a
+    // packet with a wrong checksum, answers "$err <code>" in the same framing. Example:
+    // "$fw read ver *<checksum>\r\n" is answered by "$fw ver V1.02.03 *<checksum>\r\n".
+
+    /// <summary>
+    /// The reply's checksum byte, 3 bytes from its end, against the bytes before its " *".
+    /// </summary>
+    bool Rx_IsPacketChecksumOk()
+    {
+        int length = rx_data.Length - 5;
+        ChecksumType checksum_type = ChecksumType.PLAIN;
+
+        if (length < 0)
+            return false;
+        if (current_protocol_rule.rx_parms_qty != 0)
+            checksum_type = ChecksumType.PARAMETERS;
+        return (Checksum_Calculate(rx_data, 0, length, checksum_type) == rx_data[rx_data.Length - 3]);
+    }
+
+    bool Rx_IsErrorCode()
+    {
+        return Utils.Convert_ucArray_SysStr(rx_data).StartsWith("$err ");
+    }
+
+    /// <summary>
+    /// The reply starts with the rule's rx_hdr and a space, ends with " *", one byte and "\r\n",
+    /// and carries rx_parms_qty parameters.
+    /// </summary>
+    bool Rx_IsPacketStructureOk()
+    {
+        string packet = Utils.Convert_ucArray_SysStr(rx_data);
+        string body;
+
+        if ((packet.Length < 5) || (packet.Substring(packet.Length - 5, 2) != " *") || (packet.EndsWith("\r\n") == false))
+            return false;
+        body = packet.Substring(0, packet.Length - 5);
+        if (body.StartsWith(current_protocol_rule.rx_hdr + " ") == false)
+            return false;
+        if (current_protocol_rule.rx_parms_qty == 0)
+            return true;
+        return (body.Substring(current_protocol_rule.rx_hdr.Length + 1).Split(',').Length == current_protocol_rule.rx_parms_qty);
+    }
+
     /// <summary>
     /// Judges one finished wait. On a pass from the driver, it fetches the reply and accepts it
     /// only if all four checks hold, keeping the parameter text when the rule asks for it. Any
@@ -897,6 +951,47 @@ public partial class PF1Port : IDisposable
             str = rx_results;
         }
         return str;
+    }
+
+    /// <summary>
+    /// Sends the command named _cmd, with _parms after its header when not null, and starts the
+    /// wait for its reply; callers poll Status() until it leaves RX_BUSY, then read Rx_Data_Read().
+    /// An unknown name sends nothing and ends as RX_ABORTED.
+    /// </summary>
+    public void Tx_Command(string _cmd, string _parms)
+    {
+        string packet;
+        byte[] packet_bytes;
+        ChecksumType checksum_type = ChecksumType.PLAIN;
+
+        current_protocol_rule = protocol_rules.FirstOrDefault(rule => rule.cmd == _cmd);
+        if (current_protocol_rule == null)
+        {
+            status_log.Add("ERROR - Unknown command : " + _cmd);
+            error_count++;
+            status = PP_STATUS.RX_ABORTED;
+            return;
+        }
+
+        packet = current_protocol_rule.tx_hdr;
+        if (_parms != null)
+        {
+            packet = packet + " " + _parms;
+            checksum_type = ChecksumType.PARAMETERS;
+        }
+        packet_bytes = Utils.Convert_SysStr_ucArray(packet);
+        packet = packet + " *" + (char)Checksum_Calculate(packet_bytes, 0, packet_bytes.Length, checksum_type) + "\r\n";
+        status_log.Add_AsAsciiComms("Tx : " + packet);
+
+        // Each failed reply is sent again up to twice before the exchange is aborted.
+        tx_retry_cnt = 2;
+        serial_driver.Tx_Mode();
+        serial_driver.Rx_Terminator("\r\n", 0);
+        serial_driver.Rx_Timeouts(current_protocol_rule.rx_str_timeout, current_protocol_rule.rx_str_timeout);
+        serial_driver.Tx_Load(packet);
+        serial_driver.Tx_Trigger();
+        Thread_Start();
+        GC.KeepAlive(this);
     }
 
     /// <summary>

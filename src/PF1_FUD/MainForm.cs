@@ -15,6 +15,7 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Data;
 using System.IO;
+using System.IO.Ports;
 using System.ComponentModel;
 using System.Text.RegularExpressions;
 using System.Collections.Concurrent;
@@ -323,8 +324,104 @@ namespace PF1_FUD
         }
 
         /// <summary>
+        /// Asks each serial port in turn for the firmware version. The first port that answers is
+        /// the PF1's and is left open for the commands that follow; the port is closed before each
+        /// try, so a port left open by an earlier run is opened afresh.
+        /// </summary>
+        bool PF1_Comport_Find()
+        {
+            status_log.Add("-Find PF1 Comport-");
+            task_mgr.pf1_found = false;
+            task_mgr.pf1_comport = "";
+
+            foreach (string comport in SerialPort.GetPortNames())
+            {
+                status_log.Add("Trying " + comport);
+                pf1_port.Close();
+                pf1_port.Com_Write_Force(comport);
+
+                if ((pf1_port.Port_Open_Test() == true) && (PF1_Command_Send("FW_VERSION_READ") != null))
+                {
+                    task_mgr.pf1_found = true;
+                    task_mgr.pf1_comport = comport;
+
+                    status_log.Add("FOUND at " + comport);
+                    GC.KeepAlive(this);
+                    return true;
+                }
+            }
+
+            status_log.Add("PF1 not found on any Comport");
+            GC.KeepAlive(this);
+            return false;
+        }
+
+        /// <summary>
+        /// Reads the serial number and firmware version of the PF1 that PF1_Comport_Find found;
+        /// pf1_info_got is set only when both were read.
+        /// </summary>
+        bool PF1_Info_Get()
+        {
+            status_log.Add("-Get PF1 Info-");
+
+            task_mgr.pf1_info_got = false;
+            task_mgr.pf1_sn = PF1_Command_Send("SN_READ_USER");
+            task_mgr.pf1_fw_ver = PF1_Command_Send("FW_VERSION_READ");
+
+            if ((task_mgr.pf1_sn != null) && (task_mgr.pf1_fw_ver != null))
+            {
+                task_mgr.pf1_info_got = true;
+            }
+
+            GC.KeepAlive(this);
+            return task_mgr.pf1_info_got;
+        }
+
+        /// <summary>
+        /// Sends one command on the port set last and waits while the port is RX_BUSY. Returns the
+        /// reply's parameter text, or null when no good reply came.
+        /// </summary>
+        string PF1_Command_Send(string cmd)
+        {
+            string rx_data = null;
+
+            status_log.Add("Tx - " + cmd);
+            pf1_port.Tx_Command(cmd);
+
+            while (pf1_port.Status() == PP_STATUS.RX_BUSY)
+            {
+                Thread.Sleep(10);
+            }
+
+            rx_data = pf1_port.Rx_Data_Read();
+            status_log.Add("Rx - " + ((rx_data != null) ? rx_data : "no reply"));
+            GC.KeepAlive(this);
+            return rx_data;
+        }
+
+        /// <summary>
+        /// Copies the firmware image, under its own name, onto the bootloader's drive at
+        /// mounted_path.
+        /// </summary>
+        bool Write_Binary_To_PF1()
+        {
+            status_log.Add("-Write Binary to PF1-");
+
+            if (Utils_File.File_Copy(task_mgr.bin_file, task_mgr.mounted_path) == true)
+            {
+                status_log.Add("WRITTEN to " + task_mgr.mounted_path);
+                GC.KeepAlive(this);
+                return true;
+            }
+
+            status_log.Add("ERROR - Unable to write the binary to " + task_mgr.mounted_path);
+            GC.KeepAlive(this);
+            return false;
+        }
+
+        /// <summary>
         /// After forcing the port name and confirming the port opens, sends the bootloader command
-        /// and waits for the port to leave PORT_RX_BUSY; any non-null reply counts as success and
+        /// and waits for the port to leave RX_BUSY; any non-null reply counts as success and
         /// sets bootloader_invoked.
         /// </summary>
         bool Bootloader_Invoke()
@@ -342,7 +439,7 @@ namespace PF1_FUD
                 {
                     pf1_port.Tx_Command("INVOKE_BOOTLOADER");
 
-                    while (pf1_port.Status() == STATUS.PORT_RX_BUSY)
+                    while (pf1_port.Status() == PP_STATUS.RX_BUSY)
                     {
                         //Loop while waiting for Response...
                     }
