@@ -296,7 +296,6 @@ namespace PF1_FUD
                 if (FI.Length == 479232) //If this is the file we're looking for, a valid PF1 binary will be 479,232 bytes.
                 {
                     task_mgr.bin_file = bin_filename;
-                    task_mgr.bin_file_found = true;
 
                     status_log.Add("FOUND - " + bin_filename);
 
@@ -311,6 +310,7 @@ namespace PF1_FUD
 
                     if (regex_match.Success == true)
                     {
+                        task_mgr.bin_file_found = true;
                         task_mgr.bin_file_ver = regex_match.Value;
                         GC.KeepAlive(this);
                         return true;
