@@ -1354,10 +1354,19 @@ partial class SerialDriver : IDisposable
         if( rx_term.Length != 0 )
         {
           // Only the last rx_term.Length bytes are compared, so the reply counts as complete only
-          // when the terminator is the last thing received so far.
+          // when the terminator is the last thing received so far. In terminated stream mode the
+          // terminated data is queued as one chunk and the stream goes on.
           if( ( Rx_Terminator_CheckForMatch(rx_buf, (rx_buf.Length-rx_term.Length), rx_term, 0, rx_term.Length) == USE1 ) )
           {
-            return((int)SD_STATUS.READY_TO_USE);
+            if( rx_multiple_chunks == USE0 )
+            {
+              return((int)SD_STATUS.READY_TO_USE);
+            }
+            lock (rx_chunks)
+            {
+              rx_chunks.Add(rx_buf);
+            }
+            Array.Resize( ref rx_buf, 0);
           } // if( status ==
         } // if( rx_term.Length
         else

@@ -225,7 +225,7 @@ public class SerialDriverConfigForm : IDisposable
 		}
 	
 		// baudrate
-		int_idx = baudrate_comboBox.Items.IndexOf(cfg_defaults.baudrate);
+		int_idx = baudrate_comboBox.Items.IndexOf(Convert.ToString(cfg_defaults.baudrate));
 		// Every field follows the same pattern. The default's position in the list, or 0 if the
 		// default is absent, is the fallback for the stored index. A locked field is then forced
 		// back to that default index whatever was stored. For example, a default bit protocol of
@@ -274,7 +274,7 @@ public class SerialDriverConfigForm : IDisposable
 		}
 
 		// retries	
-		int_idx = retries_comboBox.Items.IndexOf(cfg_defaults.retries);
+		int_idx = retries_comboBox.Items.IndexOf(Convert.ToString(cfg_defaults.retries));
 		if(int_idx == -1) int_idx =0;			
 		retries_comboBox.SelectedIndex = cfg_file.ReadKeyInt("cfg_retries",int_idx);
 		if((cfg_locks & SD_CFG_LOCKS.RETRIES) == SD_CFG_LOCKS.RETRIES)

@@ -500,7 +500,8 @@ public partial class Utils : IDisposable
         for (i = 0; i < valuebits_ctrl.Length; i = i + 1)
         {
             //1. Mask bits
-            t1 = (value >> (valuebits_ctrl[i].start_bit + valuebits_ctrl[i].bit_qty - 1));
+            // The field is bit_qty bits from start_bit upward, so it is shifted down by start_bit.
+            t1 = (value >> valuebits_ctrl[i].start_bit);
             // Builds a mask of bit_qty low bits by summing 1 << t2 for t2 from bit_qty - 1 down to
             // 0. Example: bit_qty 3 gives 0b111.
             t2 = valuebits_ctrl[i].bit_qty;
@@ -2427,9 +2428,9 @@ public partial class Utils : IDisposable
 
         // Example: sys_type "ABC[EU]" becomes "ABC", so an entry tagged "<ABC>" also matches.
         sys_type_no_bracket = Regex.Replace(sys_type, @"\[.+\]", ""); //Remove regions/customer region selections
-        // reg_addr is used directly as the index into reg_name_list, so it must be a valid index
-        // there.
-        reg_names = modbus_map_info.reg_name_list[reg_addr];
+        // The names are those of the register row whose address is reg_addr, as in the other
+        // lookups; an address that is not in the map throws.
+        reg_names = modbus_map_info.reg_name_list[Array.IndexOf(modbus_map_info.reg_addr, reg_addr)];
 
         foreach (String reg in reg_names)
         {
@@ -2444,7 +2445,7 @@ public partial class Utils : IDisposable
             }
         }
         // The default is the first entry as stored, with any "<type>" prefix still in place.
-        return (modbus_map_info.reg_name_list[reg_addr][0]); //none found just reaturn first one (default)
+        return (reg_names[0]); //none found just reaturn first one (default)
     }
 
     public string ModbusMapInfo_Get_SpecialData1(ModbusMapInfo modbus_map_info, int reg_addr)
