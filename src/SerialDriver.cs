@@ -708,7 +708,7 @@ partial class SerialDriver : IDisposable
     form.SuspendLayout();
     form.Visible = false;
     form.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
-    form.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+    form.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
     form.Font = new System.Drawing.Font("Tahoma", 12F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel, ((byte)(0)));
     form.ClientSize = new System.Drawing.Size(362, 123);
     // The minimum and maximum sizes are equal, so the window cannot be resized.

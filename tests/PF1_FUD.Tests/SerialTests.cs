@@ -112,6 +112,7 @@ public class SerialDriverTests : IDisposable
             ComboBox framing = TestSupport.Field<ComboBox>(pf1_driver, "bitprotocol_select");
             ComboBox ports = TestSupport.Field<ComboBox>(pf1_driver, "com_select");
             Assert.True(TestSupport.PumpUntil(() => window.Visible && baud.Text == "115200" && !baud.Enabled, 5000));
+            Assert.Equal(new System.Drawing.Size(370, 150), window.Size);
             Assert.Equal("8N1", framing.Text);
             Assert.False(framing.Enabled);
             Assert.Equal(Math.Max(1, System.IO.Ports.SerialPort.GetPortNames().Length), ports.Items.Count);
