@@ -355,9 +355,9 @@ public partial class Utils_Graphics
 
 
     /// <summary>
-    /// Finds the resx among this assembly's embedded resources by its bare name, so
-    /// "CSM_MSVS_Library" finds "CSM_MSVS_Library.resources" or "<namespace>.CSM_MSVS_Library.resources",
-    /// and returns the named object from it. A missing resx or object gives null.
+    /// Finds the resx among this assembly's embedded resources by its bare name, with or without a
+    /// namespace before it, and returns the named object from it. A missing resx or object gives
+    /// null.
     /// </summary>
     public static Object Resource_GetObject(string resx_name, string object_name)
     {

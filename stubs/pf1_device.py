@@ -7,8 +7,8 @@ in PF1Port.cs: "<header>[ <parameters>] *<checksum>\\r\\n". It holds the serial 
 version it was started with, stores what each command with parameters writes and answers reads
 from that state. A packet with a wrong checksum gets "$err 1", an unknown command, or one given
 parameters where its rule takes none, "$err 2". Once its bootloader is invoked it stops
-answering. With --bad-checksum every reply goes out with a wrong checksum, as on a noisy line. Every packet it receives and sends is printed, so a
-caller can see what the updater asked for.
+answering. With --bad-checksum every reply goes out with a wrong checksum, as on a noisy line.
+Every packet it receives and sends is printed, so a caller can see what the updater asked for.
 
     pf1_device.py --sn PF1-0042 --fw V1.02.03
 """
