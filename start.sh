@@ -34,6 +34,7 @@ fi
 
 export PF1_PTY=
 if [ -n "$pf1" ]; then
+    rm -f stubs/build/pf1_device.log
     python3 -u stubs/pf1_device.py --sn "$sn" --fw "$fw" > stubs/build/pf1_device.log &
     pids="$pids $!"
     until [ -s stubs/build/pf1_device.log ]; do sleep 0.1; done
