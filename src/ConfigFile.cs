@@ -91,7 +91,8 @@ public class ConfigFile : IDisposable
 			'=',
 			'\u0002'
 			};
-			array = line.Split(separator);
+			// Only the first separator splits, so a value may itself hold an equals sign.
+			array = line.Split(separator, 2);
 			bool flag3 = array.Length == 2;
 			if (flag3)
 			{

@@ -88,8 +88,9 @@ public class Custom_Form : Form
     /// <summary>
     /// Sets the client area to an exact size. The border is the outer size minus the client size.
     /// For example, an 816x639 form with an 800x600 client has a 16x39 border, so a requested
-    /// 640x480 gives a 656x519 outer size. For Fixed, that outer size becomes MinimumSize, so the
-    /// form cannot be shrunk below it; other types leave both limits as they are.
+    /// 640x480 gives a 656x519 outer size. For Fixed, that outer size becomes MinimumSize and
+    /// MaximumSize, so the form can be neither shrunk nor enlarged; other types leave both limits
+    /// as they are.
     /// </summary>
     public void Custom_ClientSize_Set(Size size, CF_SIZE_TYPE size_type)
     {
@@ -104,7 +105,7 @@ public class Custom_Form : Form
 
                 temp = new Size(new_width, new_height);
                 MinimumSize = temp;
-                temp = MaximumSize;
+                temp = new Size(new_width, new_height);
                 MaximumSize = temp;
                 break; //NB!!! ANY oTHER Custom_Form_SizeType (Other than 'Fixed', wont have their MinamumSize/MaximumSize  set
         }
@@ -408,9 +409,8 @@ public partial class Utils_Graphics
 
 
     /// <summary>
-    /// Scales by percentages of the source size, then resizes with the aspect ratio kept. For a
-    /// 400x300 source at 50%, the target is 200x150. Because the source is wider than it is high,
-    /// the height is then divided by 400/300, giving a 200x112 result.
+    /// Scales each side by its percentage of the source size, so a 400x300 source at 50% gives
+    /// 200x150; equal percentages keep the aspect ratio.
     /// </summary>
     public static Image Image_Resize(Image src_image, float width_percent, float height_percent)
     {
@@ -421,7 +421,7 @@ public partial class Utils_Graphics
         size.Width = (int)((width_percent / 100.0) * src_image.Size.Width);
         size.Height = (int)((height_percent / 100.0) * src_image.Size.Height);
 
-        destination_image = Image_Resize(src_image, size, UG_KEEP_ASPECT_RATIO.YES);
+        destination_image = Image_Resize(src_image, size, UG_KEEP_ASPECT_RATIO.NO);
         return destination_image;
 
     }
@@ -576,6 +576,7 @@ public partial class Utils_Graphics
         Point top_left = new Point(0, 0);
         Point bounds = associate_screen.Bounds.Location;
         graphics.CopyFromScreen(bounds, top_left, size);
+        graphics.Dispose();
 
         return bitmap;
     }

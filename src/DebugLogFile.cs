@@ -95,18 +95,22 @@ public class DebugLogFile : IDisposable
 
 	public void CloseLogFile()
 	{
-		bool flag = file_stream != null;
-		if (flag)
+		// Takes the lock Add holds, so a close never runs in the middle of a write.
+		lock (this)
 		{
-			file_stream.Flush();
-			file_stream.Close();
-			StreamWriter streamWriter = file_stream;
-			if (streamWriter != null)
+			bool flag = file_stream != null;
+			if (flag)
 			{
-				streamWriter.Dispose();
+				file_stream.Flush();
+				file_stream.Close();
+				StreamWriter streamWriter = file_stream;
+				if (streamWriter != null)
+				{
+					streamWriter.Dispose();
+				}
+				// Clearing the field lets the next Add open a fresh stream.
+				file_stream = null;
 			}
-			// Clearing the field lets the next Add open a fresh stream.
-			file_stream = null;
 		}
 	}
 
@@ -117,6 +121,9 @@ public class DebugLogFile : IDisposable
 		bool flag2 = Directory.Exists(Logs_Path_Get()) == flag;
 		if (flag2)
 		{
+			// Today's open file is closed first, so it can be deleted and the next Add starts a
+			// new one.
+			CloseLogFile();
 			try
 			{
 				// Deletes the whole log folder and everything in it; any failure is shown in a

@@ -309,9 +309,10 @@ public partial class StatusLog : IDisposable
 			return;
 		}
 		
-		// Infinite loop prevention
+		// Infinite loop prevention: a nested call, such as a tick pumped by an error box, leaves
+		// the outer call's guard set.
 		if(table_update_busy++ == 1){
-		table_update_busy = 0;
+		table_update_busy = 1;
 		GC.KeepAlive(this);
 		return;
 		}

@@ -129,9 +129,8 @@ public partial class Utils : IDisposable
 
         // Example: size 12 with factor 1.25 gives 15.
         new_size = (float)((double)font.Size * (double)autoscale_factor);
-        // The new font is always built in pixel units, whatever unit the source font used, so Size
-        // is read as a pixel count from then on.
-        return (new Font(font.Name, new_size, font.Style, System.Drawing.GraphicsUnit.Pixel));
+        // The new font keeps the source font's unit, so Size is read in that unit.
+        return (new Font(font.Name, new_size, font.Style, font.Unit));
     }
 
     private int AutoScale_TableRowHeight(int row_height, float autoscale_factor)
@@ -208,6 +207,7 @@ public partial class Utils : IDisposable
         sbyte* c;
 
         //Returns a const char* (sbyte*)  requires  "System.Runtime.InteropServices"
+        //The caller frees it with Marshal.FreeHGlobal once done with it.
 
         if (str == null) return (null);
 
@@ -221,10 +221,11 @@ public partial class Utils : IDisposable
             {
                 c = (sbyte*)ptr.ToPointer();
             }
-            finally
+            catch
             {
-                // Free the unmanaged memory.
+                // Free the unmanaged memory when no pointer is handed back.
                 Marshal.FreeHGlobal(ptr);
+                throw;
             }
         }
         return (c);
@@ -1065,9 +1066,9 @@ public partial class Utils : IDisposable
 
         for (i = 0; i < (int_range_sets.Length / 2); i = i + 1)
         {
-            // For i from 0 to Length/2 - 1, value is checked against int_range_sets[i] and
-            // int_range_sets[i + 1] inclusive, and the first hit returns i + 1.
-            if (value >= int_range_sets[i] && value <= int_range_sets[(i + 1)]) return (i + 1);
+            // For i from 0 to Length/2 - 1, value is checked against the pair int_range_sets[2i]
+            // and int_range_sets[2i + 1] inclusive, and the first hit returns i + 1.
+            if (value >= int_range_sets[2 * i] && value <= int_range_sets[(2 * i + 1)]) return (i + 1);
         }
         return (0);
     }
@@ -1447,8 +1448,9 @@ public partial class Utils : IDisposable
         pro_start = new ProcessStartInfo(path_and_filename, arguments);
         if (process_elevate_to_admin == ProcessElevateToAdmin.YES) pro_start.Verb = "runas"; //This is required to get EXE to verify "administrator" privilages required.
 
-        // Any value other than NO counts as using the shell.
-        if (process_use_shell != ProcessUseShell.NO)
+        // Any value other than NO counts as using the shell. Elevation needs the shell too, as
+        // the "runas" verb is only honoured by a shell launch.
+        if (process_use_shell != ProcessUseShell.NO || process_elevate_to_admin == ProcessElevateToAdmin.YES)
         {
             pro_start.UseShellExecute = true; //Start the process using Shell was "UseShell" sinse the file extension is associated with a PROGRAM
             pro_start.RedirectStandardError = false;
@@ -1471,7 +1473,7 @@ public partial class Utils : IDisposable
             // Start throws Win32Exception when the file cannot be run; the catch below turns that
             // into a message box and a false result.
             pro.Start();
-            if (process_use_shell == ProcessUseShell.NO) us_error_out = pro.StandardError; //This works with UseShell == ProcessUseShell.NO
+            if (pro_start.RedirectStandardError == true) us_error_out = pro.StandardError; //This works with UseShell == ProcessUseShell.NO
 
             // Without a wait the method returns right after the launch and the process keeps
             // running.
@@ -1482,7 +1484,9 @@ public partial class Utils : IDisposable
                     if (pro.HasExited == false)
                     {
                         // Blocks the calling thread, for example the UI thread, until the program
-                        // exits.
+                        // exits. Redirected error output is read meanwhile, so a child that
+                        // writes much of it never waits on a full pipe.
+                        if (us_error_out != null) us_error_out.ReadToEnd();
                         pro.WaitForExit();
                         pro.Close();
                     }
@@ -1544,15 +1548,16 @@ public partial class Utils : IDisposable
                     // included, not real line break characters.
                     arguments = arguments + "\"\\r\\n\""; //Tools uses backwards slash(Microsoft regex)
                 }
-                arguments = arguments + str;
+                arguments = arguments + Uri.EscapeDataString(str);
                 i = i + 1;
             }
         }
         else arguments = "";
 
         pro = new Process();
-        // Recipient, subject and body are joined into the URI as given, without URI encoding.
-        pro_start = new ProcessStartInfo("mailto:" + recipient + "?subject=" + subject + "&body=" + arguments); //add body text
+        // Recipient, subject and body are joined into the URI; the subject and body parts are URI
+        // encoded, so an "&", "#" or "?" in them stays text.
+        pro_start = new ProcessStartInfo("mailto:" + recipient + "?subject=" + Uri.EscapeDataString(subject) + "&body=" + arguments); //add body text
         pro_start.UseShellExecute = true; //Start the process using Shell was "UseShell" sinse the file extension is associated with a PROGRAM
         pro_start.RedirectStandardError = false;
 
@@ -1930,9 +1935,8 @@ public partial class Utils : IDisposable
 
                 // Removes every char outside the printable range space to '~', including tabs.
                 str_found = Regex.Replace(str_found, @"[^\u0020-\u007E]", ""); //Remove utf-8
-                // Runs of two or more spaces are deleted outright, not shrunk to one: "a  b"
-                // becomes "ab".
-                str_found = Regex.Replace(str_found, @"[ ]{2,100}", ""); //Remove double spaces
+                // Runs of two or more spaces shrink to one: "a  b" becomes "a b".
+                str_found = Regex.Replace(str_found, @"[ ]{2,100}", " "); //Remove double spaces
 
                 str_found = str_found.Trim();
 
@@ -2289,8 +2293,8 @@ public partial class Utils : IDisposable
                 }
 
                 bit_desc_list = new string[16];
-                // Fields 1 to 16 become bit names 0 to 15.
-                Array.Copy(line_contents, 1, bit_desc_list, 0, 16);
+                // Fields 1 to 16 become bit names 0 to 15; a short row leaves its last names null.
+                Array.Copy(line_contents, 1, bit_desc_list, 0, Math.Min(16, line_contents.Length - 1));
 
                 // Field 0 is the dictionary key that the bit description column of each register
                 // row refers to.
@@ -2613,15 +2617,16 @@ public partial class Utils : IDisposable
 
         instance_num = 0;
 
-        // The count includes the current process. A lone process gets 1; otherwise count + 1, e.g.
-        // two running processes give 3.
+        // The count includes the current process. A lone process gets 1; otherwise the count, e.g.
+        // two running processes give 2.
         if (process_names.Length == 1) instance_num = 1;
-        else instance_num = process_names.Length + 1;
+        else instance_num = process_names.Length;
 
-        // The marker name holds the process id and instance number, e.g. "ID_1234_Instance_3.txt".
-        // The writer is closed at once because only the file's existence matters.
+        // The marker name holds the process id and instance number, e.g. "ID_1234_Instance_2.txt".
+        // The writer is closed at once because only the file's existence matters; when it could
+        // not be created, the error box has already been shown.
         instance_file = File_Text_CreateStreamWriter(tracker_path, "ID_" + process_current.Id + "_Instance_" + instance_num, "txt", false);
-        instance_file.Close();
+        if (instance_file != null) instance_file.Close();
 
         return (instance_num);
     }
@@ -3276,7 +3281,7 @@ public partial class Utils : IDisposable
         form.Hide();
 
         //Resize Form to save room
-        if ((form.MaximumSize.Width != 0) & (form.MaximumSize.Width != 0))
+        if ((form.MaximumSize.Width != 0) & (form.MaximumSize.Height != 0))
         {
             // The same width step as AutoScale_Form. Example: factor 1.25 gives 12 - 8 = 4. The
             // height is not restored here.
@@ -3291,8 +3296,8 @@ public partial class Utils : IDisposable
 
         // Example: 15 px divided by 1.25 gives 12 px again.
         float newFontSize = ((float)(form.Font.Size) / autoscale_factor);
-        // The new font is built in pixel units, like those made by AutoScale_Font.
-        font_new = new Font(form.Font.Name, newFontSize, form.Font.Style, System.Drawing.GraphicsUnit.Pixel);
+        // The new font keeps the form font's unit, like those made by AutoScale_Font.
+        font_new = new Font(form.Font.Name, newFontSize, form.Font.Style, form.Font.Unit);
         form.Font = font_new;
     }
 

@@ -118,8 +118,9 @@ public class Custom_BackgroundWorker : BackgroundWorker
     // DoWork event handler
     private void Custom_OnDoWork(object sender, DoWorkEventArgs e)
     {
-        // Cleared at the start of every run, so an earlier run's value never carries over.
+        // Cleared at the start of every run, so an earlier run's values never carry over.
         custom_abort = false;
+        custom_error = false;
         dw_func();
         GC.KeepAlive(this);
     }

@@ -13,6 +13,7 @@ public class ConfigFileTests
         using (ConfigFile cfg = new ConfigFile(name))
         {
             cfg.WriteKeyStr("text", "PF1");
+            cfg.WriteKeyStr("equation", "a=b");
             cfg.WriteKeyInt("number", -42);
             cfg.WriteKeyFloat("fraction", 1.5f);
             cfg.WriteKeyBool("flag", true);
@@ -22,6 +23,7 @@ public class ConfigFileTests
         using (ConfigFile cfg = new ConfigFile(name))
         {
             Assert.Equal("PF1", cfg.ReadKeyStr("text", ""));
+            Assert.Equal("a=b", cfg.ReadKeyStr("equation", ""));
             Assert.Equal(-42, cfg.ReadKeyInt("number", 0));
             Assert.Equal(1.5f, cfg.ReadKeyFloat("fraction", 0));
             Assert.True(cfg.ReadKeyBool("flag", false));

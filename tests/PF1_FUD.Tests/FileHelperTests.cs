@@ -55,7 +55,19 @@ public class FileHelperTests : IDisposable
         using (StreamReader reader = utils.File_Text_CreateStreamReader(dir, "sections.txt"))
         {
             Assert.True(utils.File_Text_SectionExists(reader, "THREE"));
-            Assert.Equal(new object[] { "firstline", "second" }, utils.File_Text_SectionRead(reader, "TWO").ToArray());
+            Assert.Equal(new object[] { "first line", "second" }, utils.File_Text_SectionRead(reader, "TWO").ToArray());
+        }
+    }
+
+    [Fact]
+    public void DebugLog_DeleteAllFiles_ClosesTodaysFileSoTheNextLineStartsANewOne()
+    {
+        using (DebugLogFile log = new DebugLogFile("test_" + Guid.NewGuid().ToString("N"), true))
+        {
+            log.DeleteAllFiles();
+            log.Add("after the delete");
+
+            Assert.Contains("after the delete", File.ReadAllText(log.Logs_Path_Get() + log.Logs_Filename_Get() + ".log"));
         }
     }
 

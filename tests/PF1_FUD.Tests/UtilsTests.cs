@@ -1,5 +1,7 @@
 using System;
+using System.Drawing;
 using System.IO;
+using System.Windows.Forms;
 using Xunit;
 
 public class UtilsTests
@@ -33,6 +35,42 @@ public class UtilsTests
         });
 
         Assert.Equal(new[] { "YES", "0", "ON", "o/ o", "AB" }, shown);
+    }
+
+    [Fact]
+    public void IntFindWithinRanges_NumbersThePairHoldingTheValue()
+    {
+        int[] ranges = { 0, 9, 20, 29 };
+        Assert.Equal(2, utils.Int_FindWithinRanges(25, ranges));
+        Assert.Equal(0, utils.Int_FindWithinRanges(15, ranges));
+    }
+
+    [Fact]
+    public void ImageResize_ScalesEachSideByItsPercentage()
+    {
+        using (Bitmap image = new Bitmap(400, 300))
+            Assert.Equal(new Size(200, 150), Utils_Graphics.Image_Resize(image, 50, 50).Size);
+    }
+
+    [Fact]
+    public void AutoScaleForm_GrowsAPointSizedFontAndUndoBringsItBack()
+    {
+        using (UserInfo info = new UserInfo())
+        using (Form form = new Form { Font = new Font("DejaVu Sans", 10, GraphicsUnit.Point) })
+        {
+            try
+            {
+                info.Set_AutoScale_Factor(1.5f);
+                utils.AutoScale_Form(form);
+                Assert.Equal(15f, form.Font.SizeInPoints, 2);
+                utils.AutoScale_Form_Undo(form);
+                Assert.Equal(10f, form.Font.SizeInPoints, 2);
+            }
+            finally
+            {
+                info.Set_AutoScale_Factor(1);
+            }
+        }
     }
 
     [Fact]
