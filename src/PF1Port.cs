@@ -688,7 +688,8 @@ public partial class PF1Port : IDisposable
     /// </summary>
     public void Abort()
     {
-        // Logs the request and clears the current rule through Sleep; status is left as it is.
+        // Logs the request and clears the current rule through Sleep; status is left as it is, and
+        // a wait still running then ends as RX_ABORTED in Rx_Process.
         status_log.Add("Abort()");
         Sleep();
     }
@@ -856,6 +857,14 @@ public partial class PF1Port : IDisposable
 
         bool _YES = true;
 
+        // Abort cleared the rule while the wait ran, so the exchange ends aborted, unjudged and
+        // without a retry.
+        if (current_protocol_rule == null)
+        {
+            Rx_EndedWithStatus(PP_STATUS.RX_ABORTED);
+            return;
+        }
+
         if (_status == PP_STATUS.COMPLETE_IN_PASS)
         {
             // Get the data we've received.
@@ -908,13 +917,16 @@ public partial class PF1Port : IDisposable
                     this.status_log.Add("Rx Length : " + data.Length + " chars");
                 }
                 this.status_log.Add("Possible Protocol Error");
-                // error_count is raised below whether or not a retry starts, so each failed
-                // attempt is counted once.
+                // A retried attempt is counted here and the last one by Rx_EndedWithStatus, so
+                // each failed attempt is counted once.
                 if (Tx_AttemptRetry() == false)
                 {
                     Rx_EndedWithStatus(PP_STATUS.RX_ABORTED);
                 }
-                error_count++;
+                else
+                {
+                    error_count++;
+                }
             }
         }
         else
@@ -930,7 +942,10 @@ public partial class PF1Port : IDisposable
             {
                 Rx_EndedWithStatus(PP_STATUS.RX_ABORTED);
             }
-            error_count++;
+            else
+            {
+                error_count++;
+            }
         }
     }
 

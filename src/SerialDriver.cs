@@ -170,7 +170,8 @@ partial class SerialDriver : IDisposable
   private void Thread_Start()
   {
     // RunWorkerAsync throws while the worker is still running, so Tx_Trigger,
-    // Rx_MultipleChunks_Start and Rx_TerminatedStream_Start test IsBusy before calling this.
+    // Rx_MultipleChunks_Start, Rx_TerminatedStream_Start and JalratiaL1Maintenance_RxStart test
+    // IsBusy before calling this.
     status_log.Add("Thread_Start()");
     Thread1.RunWorkerAsync();
     GC.KeepAlive(this);
@@ -200,7 +201,8 @@ partial class SerialDriver : IDisposable
   private void serial_port_Enable_ErrorReceived()
   {
     // Tx_Trigger attaches this handler for a send; Port_Close and Rx_TerminatedStream_Start detach
-    // it again.
+    // it again. It is detached first, so sends on a port that stays open attach it only once.
+    serial_port.ErrorReceived -= serial_port_ErrorReceived;
     serial_port.ErrorReceived += serial_port_ErrorReceived;
     GC.KeepAlive(this);
   }
@@ -595,7 +597,11 @@ partial class SerialDriver : IDisposable
               jalratia_l1_rx_buf = jalratia_l1_rx_buf + "," + Convert.ToString(rx_errors);
               rx_errors = 0;
               //
-              jalratia_l1_maintenance_data.Add(jalratia_l1_rx_buf);
+              // Locked, as the parent takes records from the other end on its own thread.
+              lock (jalratia_l1_maintenance_data)
+              {
+                jalratia_l1_maintenance_data.Add(jalratia_l1_rx_buf);
+              }
               // Example: when the count has just become 2, record 1 is queued and the new one
               // starts as "2,<ticks>,". It then receives this underscore and the symbols that
               // follow.
@@ -918,6 +924,8 @@ partial class SerialDriver : IDisposable
 
       if (serialportexception is IDisposable) {((IDisposable)serialportexception).Dispose();}
 
+      // No names could be read, so the list shows None below.
+      SerialPortNames = new string[0];
     } //
     
     // The combo box is rebuilt from scratch on each scan.
@@ -1159,8 +1167,10 @@ partial class SerialDriver : IDisposable
     } // if
 
     // Example: in a 5 byte buffer, a 2 byte check from index 3 is in range, but one from index 4
-    // gives false because 4 + 2 exceeds 5.
-    if ((idx1 + length > uc_array1.Length) ||
+    // gives false because 4 + 2 exceeds 5, and so does one from before the start, as when fewer
+    // bytes than the terminator have arrived.
+    if ((idx1 < 0) || (idx2 < 0) ||
+        (idx1 + length > uc_array1.Length) ||
         (idx2 + length > uc_array2.Length))
     {
       return (USE0);
@@ -1846,10 +1856,12 @@ partial class SerialDriver : IDisposable
     {
       cfg_bitprotocol = "7E1";
     } // if( (bool)ok )
-
-    // cfg_bitprotocol keeps the caller's string as given, and Port_Open and Config_Save use that
-    // value.
-    cfg_bitprotocol=bitprotocol;
+    else
+    {
+      // cfg_bitprotocol keeps a valid caller's string as given, and Port_Open and Config_Save use
+      // that value.
+      cfg_bitprotocol=bitprotocol;
+    }
 
     switch( @lock )
     {
@@ -2299,7 +2311,14 @@ partial class SerialDriver : IDisposable
     status=(Int32)SD_STATUS.NOT_READY;
     // This flag makes the worker drop symbols until the first underscore.
     jalratia_l1_maintenance_first_packet = true;
-    Thread_Start();
+    if( Thread1.IsBusy == false )
+    {
+      Thread_Start();
+    } // if (Thread1.IsBusy != true)
+    else
+    {
+      status=(Int32)SD_STATUS.ERROR;
+    } // if (Thread1.IsBusy != true)
   } // JalratiaL1Maintenance_RxStart()
 
   //---------------------------------------------------------
@@ -2694,17 +2713,20 @@ partial class SerialDriver : IDisposable
     string result;
     result = null;
     //
-    if (jalratia_l1_maintenance_data.Count > 0 )
+    lock (jalratia_l1_maintenance_data)
     {
-      // Takes the oldest finished record. An empty queue gives an empty string rather than null,
-      // unlike the chunk getters.
-      result = jalratia_l1_maintenance_data[0].ToString();
-      jalratia_l1_maintenance_data.RemoveAt(0);
-    } // if
-    else 
-    {
-      result = "";
-    }
+      if (jalratia_l1_maintenance_data.Count > 0 )
+      {
+        // Takes the oldest finished record. An empty queue gives an empty string rather than null,
+        // unlike the chunk getters.
+        result = jalratia_l1_maintenance_data[0].ToString();
+        jalratia_l1_maintenance_data.RemoveAt(0);
+      } // if
+      else 
+      {
+        result = "";
+      }
+    } // lock
     GC.KeepAlive(this);
   	return(result);
   } // JalratiaL1Maintenance_GetNextPayloadData()

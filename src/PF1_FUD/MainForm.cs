@@ -1,7 +1,8 @@
 /*
  * Drives the updater's window: button clicks and a 250 ms GUI timer run on the UI thread, while a
  * background worker loops over task_mgr.task and runs the startup, find and update tasks. The two
- * sides share state only through task_mgr. Clicks set task and disable the buttons; the worker
+ * sides share state only through task_mgr, and the worker hands its control changes to the UI
+ * thread through its progress report. Clicks set task and disable the buttons; the worker
  * performs the task, writes progress into user_msg and resets task to IDLE; the timer copies
  * user_msg to the label and re-enables buttons once the task is IDLE. Startup locates the image
  * and its version, Find reads the device's version over its port, and Update invokes the
@@ -56,12 +57,15 @@ namespace PF1_FUD
         }
 
         /// <summary>
-        /// Called from Dispose. Requests the worker's abort before disposing the port, worker and
-        /// log; the worker loop checks that request only after finishing its current task.
+        /// Called from Dispose. Requests the worker's abort and waits for its current task to end
+        /// before disposing the port, worker and log; the worker loop checks that request only
+        /// after finishing its current task, and then no longer touches the port.
         /// </summary>
         void Destructor() //.dtor
         {
             tasks_thread.Custom_AbortRequest();
+            while (task_mgr.task != MAIN_TASK.IDLE)
+                Thread.Sleep(10);
             pf1_port?.Dispose();
             tasks_thread?.Dispose();
             status_log?.Dispose();
@@ -106,16 +110,30 @@ namespace PF1_FUD
                 }
                 catch (Exception e)
                 {
-                    // If a task throws, the reset to IDLE is skipped, so the same task value is
-                    // still set on the next pass; the loop keeps running after the message box.
+                    // A task that throws is ended as well, so it is not run again, and the next
+                    // pass checks for an abort; the loop keeps running after the message box.
+                    task_mgr.task = MAIN_TASK.IDLE;
                     string str = e.Message;
                     MessageBox.Show("Error: " + str);
                 }
             }
         }
 
+        /// <summary>
+        /// Runs on the UI thread the control change that Gui_Do handed over from the worker.
+        /// </summary>
         void TasksThread_ProgressChanged() //BackgroundWorker.ProgressChanged
         {
+            ((Action)tasks_thread.custom_user_state)();
+        }
+
+        /// <summary>
+        /// Controls may only be changed on the UI thread that made them, so the worker's tasks pass
+        /// such changes on through the worker's progress report.
+        /// </summary>
+        void Gui_Do(Action action)
+        {
+            tasks_thread.ReportProgress(0, action);
         }
 
         void TasksThread_RunWorkerCompleted() //BackgroundWorker.RunWorkerCompleted
@@ -138,8 +156,8 @@ namespace PF1_FUD
             }
             else
             {
-                update_pf1_button.Enabled = false;
-                find_pf1_button.Enabled = false;
+                Gui_Do(() => update_pf1_button.Enabled = false);
+                Gui_Do(() => find_pf1_button.Enabled = false);
                 task_mgr.user_msg = "Fatal Error - Firmware Binary not Found";
             }
         }
@@ -148,7 +166,7 @@ namespace PF1_FUD
         {
             status_log.Add("--- PF1 FIND ---");
 
-            user_msg_label.ForeColor = Color.Black;
+            Gui_Do(() => user_msg_label.ForeColor = Color.Black);
             task_mgr.user_msg = "Searching for PF1...";
 
             // Short-circuit &&: PF1_Info_Get runs only once a port has been found, and supplies
@@ -181,13 +199,19 @@ namespace PF1_FUD
 
                 if (Bootloader_CheckFor_DriveMount() == true)
                 {
-                    Write_Binary_To_PF1();
-
-                    task_mgr.user_msg = "A previously mounted bootloader was Recovered\r\n\r\n" +
-                                        "1. Disconnect PF1 USB\r\n" +
-                                        "2. Reconnect PF1 USB\r\n" +
-                                        "3. Wait a few seconds\r\n" +
-                                        "4. Click - Find PF1";
+                    if (Write_Binary_To_PF1() == true)
+                    {
+                        task_mgr.user_msg = "A previously mounted bootloader was Recovered\r\n\r\n" +
+                                            "1. Disconnect PF1 USB\r\n" +
+                                            "2. Reconnect PF1 USB\r\n" +
+                                            "3. Wait a few seconds\r\n" +
+                                            "4. Click - Find PF1";
+                    }
+                    else
+                    {
+                        Gui_Do(() => user_msg_label.ForeColor = Color.Red);
+                        task_mgr.user_msg = "Firmware write FAILED";
+                    }
 
                     GC.KeepAlive(this);
                 }
@@ -213,7 +237,7 @@ namespace PF1_FUD
         {
             status_log.Add("--- PF1 UPDATE ---");
 
-            user_msg_label.ForeColor = Color.Black;
+            Gui_Do(() => user_msg_label.ForeColor = Color.Black);
             task_mgr.user_msg = "Writing PF1 Firmware...";
 
             Bootloader_Invoke();
@@ -241,7 +265,7 @@ namespace PF1_FUD
 
                 if (Write_Binary_To_PF1() == true)
                 {
-                    user_msg_label.ForeColor = Color.Green;
+                    Gui_Do(() => user_msg_label.ForeColor = Color.Green);
                     task_mgr.user_msg = "Write was SUCCESSFULL\r\n\r\nFollow these steps to complete the process:\r\n" +
                                         "1. Disconnect PF1 USB\r\n" +
                                         "2. Reconnect PF1 USB\r\n" +
@@ -252,13 +276,13 @@ namespace PF1_FUD
                 }
                 else
                 {
-                    user_msg_label.ForeColor = Color.Red;
+                    Gui_Do(() => user_msg_label.ForeColor = Color.Red);
                     task_mgr.user_msg = "Firmware write FAILED";
                 }
             }
             else
             {
-                user_msg_label.ForeColor = Color.Red;
+                Gui_Do(() => user_msg_label.ForeColor = Color.Red);
                 task_mgr.user_msg = "Firmware write FAILED";
             }
         }

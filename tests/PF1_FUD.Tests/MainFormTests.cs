@@ -1,5 +1,7 @@
 using System;
+using System.Drawing;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using PF1_FUD;
 using Xunit;
@@ -150,9 +152,14 @@ public class MainFormTests : IDisposable
         Click(FindButton, 30000);
         Assert.Equal("A PF1 was Found\r\nS/N PF1-0042\r\nFW V1.01.00\r\n\r\nYou should update to V1.02.03", Message.Text);
 
+        int ui_thread = Thread.CurrentThread.ManagedThreadId, colour_thread = 0;
+        Message.ForeColorChanged += (sender, e) => colour_thread = Thread.CurrentThread.ManagedThreadId;
+
         Click(UpdateButton, 30000);
 
         Assert.Equal("Firmware write FAILED", Message.Text);
+        Assert.Equal(Color.Red, Message.ForeColor);
+        Assert.Equal(ui_thread, colour_thread); // the worker's tasks change controls on the UI thread only
         Assert.Contains("bootloader invoked", device.Record);
         Assert.True(Tasks.bootloader_invoked);
     }

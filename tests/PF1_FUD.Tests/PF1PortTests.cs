@@ -16,11 +16,13 @@ public class PF1PortTests : IDisposable
         device?.Dispose();
     }
 
-    string Exchange(string cmd, string parms)
+    string Exchange(string cmd, string parms, bool abort = false)
     {
         port.Com_Write_Force(device.Pty);
         Assert.True(port.Port_Open_Test());
         port.Tx_Command(cmd, parms);
+        if (abort)
+            port.Abort();
         Assert.True(TestSupport.PumpUntil(() => port.Status() != PP_STATUS.RX_BUSY, 20000));
         return port.Rx_Data_Read();
     }
@@ -57,6 +59,17 @@ public class PF1PortTests : IDisposable
 
         Assert.Equal(PP_STATUS.RX_ABORTED, port.Status());
         Assert.Equal(3, PacketsReceived);
+    }
+
+    [Fact]
+    public void AnExchangeAbortedWhileItWaits_EndsAbortedEvenWhenTheReplyComes()
+    {
+        device = new Pf1Device("PF1-0042", "V1.02.03");
+
+        Assert.Null(Exchange("FW_VERSION_READ", null, abort: true));
+
+        Assert.Equal(PP_STATUS.RX_ABORTED, port.Status());
+        Assert.Equal(1, PacketsReceived);
     }
 
     [Theory]

@@ -66,7 +66,9 @@ public class SerialDriverTests : IDisposable
         string chunk = null;
         driver.Rx_TerminatedStream_Start("\r\n", 0);
 
-        pty.Send("one\r\n");
+        pty.Send("o");  // a reply that arrives in pieces, the first shorter than its terminator
+        TestSupport.PumpUntil(() => false, 300);
+        pty.Send("ne\r\n");
         Assert.True(TestSupport.PumpUntil(() => (chunk = driver.Rx_GetDataAs_Terminated_RawChunks()) != null, 5000));
         Assert.Equal("one\r\n", chunk);
 
