@@ -26,8 +26,8 @@ public class Custom_BackgroundWorker : BackgroundWorker
     // custom variables
     public Object custom_result;
     /// <summary>
-    /// Set only in the completion handler, and only when the work callback threw; nothing here
-    /// clears it.
+    /// Set in the completion handler when the work callback threw, and cleared as each run
+    /// starts.
     /// </summary>
     public bool custom_error;
     public int custom_progress_percent;
