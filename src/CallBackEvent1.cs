@@ -21,14 +21,12 @@ public class CallBackEvent1
 	public void add_EventHandler(delegate1 handler)
 	{
 		_CallBackEvent1 = (delegate1)Delegate.Combine(_CallBackEvent1, handler);
-		GC.KeepAlive(this);
 	}
 
 	protected void remove_EventHandler(delegate1 handler)
 	{
 		// Removing a handler that was never added leaves the list unchanged.
 		_CallBackEvent1 = (delegate1)Delegate.Remove(_CallBackEvent1, handler);
-		GC.KeepAlive(this);
 	}
 
 	public void raise_EventHandler(Object obj)
@@ -38,6 +36,5 @@ public class CallBackEvent1
 		{
 			_CallBackEvent1(obj);
 		}
-		GC.KeepAlive(this);
 	}
 }

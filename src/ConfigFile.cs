@@ -112,7 +112,6 @@ public class ConfigFile : IDisposable
 		{
 			streamReader.Close();
 		}
-		GC.KeepAlive(this);
 	}
 
 	private void DisposeManaged()
@@ -130,7 +129,6 @@ public class ConfigFile : IDisposable
 		{
 			disposable2.Dispose();
 		}
-		GC.KeepAlive(this);
 	}
 
 	/// <summary>
@@ -152,7 +150,6 @@ public class ConfigFile : IDisposable
 			cfg_keys.Add(key);
 			cfg_values.Add(text);
 		}
-		GC.KeepAlive(this);
 		return text;
 	}
 
@@ -160,7 +157,6 @@ public class ConfigFile : IDisposable
 	{
 		// Reads back the "True" or "False" that WriteKeyBool stores.
 		bool result = Convert.ToBoolean(ReadKeyStr(key, Convert.ToString(default_value)));
-		GC.KeepAlive(this);
 		return result;
 	}
 
@@ -169,7 +165,6 @@ public class ConfigFile : IDisposable
 		// The default goes through the same string path as stored values; a stored value that is
 		// not an integer makes Convert.ToInt32 throw FormatException.
 		int result = Convert.ToInt32(ReadKeyStr(key, Convert.ToString(default_value)));
-		GC.KeepAlive(this);
 		return result;
 	}
 
@@ -178,7 +173,6 @@ public class ConfigFile : IDisposable
 		// Conversion both ways uses the current culture, so a value saved as "1,5" under one
 		// culture may not parse under another.
 		float result = Convert.ToSingle(ReadKeyStr(key, Convert.ToString(default_value)));
-		GC.KeepAlive(this);
 		return result;
 	}
 
@@ -195,11 +189,9 @@ public class ConfigFile : IDisposable
 		if (flag)
 		{
 			array = (String[])arrayList.ToArray(typeof(String));
-			GC.KeepAlive(this);
 		}
 		else
 		{
-			GC.KeepAlive(this);
 			array = null;
 		}
 		return array;
@@ -245,25 +237,21 @@ public class ConfigFile : IDisposable
 			cfg_keys.Add(key);
 			cfg_values.Add(value);
 		}
-		GC.KeepAlive(this);
 	}
 
 	public void WriteKeyInt(String key, int value)
 	{
 		WriteKeyStr(key, Convert.ToString(value));
-		GC.KeepAlive(this);
 	}
 
 	public void WriteKeyBool(String key, [MarshalAs(UnmanagedType.U1)] bool value)
 	{
 		WriteKeyStr(key, Convert.ToString(value));
-		GC.KeepAlive(this);
 	}
 
 	public void WriteKeyFloat(String key, float value)
 	{
 		WriteKeyStr(key, Convert.ToString(value));
-		GC.KeepAlive(this);
 	}
 
 	public void WriteKeysForm(Form form)
@@ -296,7 +284,6 @@ public class ConfigFile : IDisposable
 		WriteKeyInt("Form_size.Width", width2);
 		int height = cfg_form_size.Height;
 		WriteKeyInt("Form_size.Height", height);
-		GC.KeepAlive(this);
 	}
 
 	public void WriteTextLines(String text_block_name, String[] lines)
@@ -307,7 +294,6 @@ public class ConfigFile : IDisposable
 		streamWriter = utils.File_Text_CreateStreamWriter(text, "txt", false);
 		utils.File_Text_StreamWriter_AddLines(streamWriter, lines);
 		streamWriter.Close();
-		GC.KeepAlive(this);
 	}
 
 	public Size ReadKeysFormSize(Size min)
@@ -328,7 +314,6 @@ public class ConfigFile : IDisposable
 		{
 			cfg_form_size.Height = min.Height;
 		}
-		GC.KeepAlive(this);
 		return cfg_form_size;
 	}
 
@@ -338,7 +323,6 @@ public class ConfigFile : IDisposable
 		cfg_form_location.X = ReadKeyInt("Form_location.X", x2);
 		int y = defaults.Y;
 		cfg_form_location.Y = ReadKeyInt("Form_location.Y", y);
-		GC.KeepAlive(this);
 		return cfg_form_location;
 	}
 
@@ -369,7 +353,6 @@ public class ConfigFile : IDisposable
 		utils.Form_EnsureLocationIsOnScreen(form);
 		Size size3 = cfg_form_size;
 		form.Size = size3;
-		GC.KeepAlive(this);
 	}
 
 	public void RemoveAllKeysContaining(String key)
@@ -398,7 +381,6 @@ public class ConfigFile : IDisposable
 			}
 		}
 		while (flag2 == flag);
-		GC.KeepAlive(this);
 	}
 
 	public void SaveToFile()
@@ -428,7 +410,6 @@ public class ConfigFile : IDisposable
 			String text5 = ex.Message;
 			text = "Unable to CREATE config file - " + name + "\r\n" + text5;
 			MessageBox.Show(text, "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-			GC.KeepAlive(this);
 			return;
 		}
 		while (num < cfg_keys.Count)
@@ -440,7 +421,6 @@ public class ConfigFile : IDisposable
 			num++;
 		}
 		streamWriter.Close();
-		GC.KeepAlive(this);
 	}
 
 	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -455,6 +435,5 @@ public class ConfigFile : IDisposable
 	{
 		Dispose(true);
 		GC.SuppressFinalize(this);
-		GC.KeepAlive(this);
 	}
 }

@@ -755,7 +755,6 @@ public class Custom_PictureBox : PictureBox
             image = Utils_Graphics.Image_LoadFromResx(resx_name, image_name, image_size);
             images.Add(image);
         }
-        GC.KeepAlive(this);
     }
     /// <summary>
     /// Shows a previously loaded image by index. An index at or beyond the list count is ignored,
@@ -768,7 +767,6 @@ public class Custom_PictureBox : PictureBox
         {
             Image = images[image_idx];
         }
-        GC.KeepAlive(this);
     }
 }
 //########################################### TABLE LAYOUT PANEL #############################

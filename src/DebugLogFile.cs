@@ -47,7 +47,6 @@ public class DebugLogFile : IDisposable
 		{
 			((IDisposable)utils).Dispose();
 		}
-		GC.KeepAlive(this);
 	}
 
 	public void Add(String entry)
@@ -90,7 +89,6 @@ public class DebugLogFile : IDisposable
 				}
 			}
 		}
-		GC.KeepAlive(this);
 	}
 
 	public void CloseLogFile()
@@ -137,7 +135,6 @@ public class DebugLogFile : IDisposable
 				MessageBox.Show(ex.Message, text2, MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 		}
-		GC.KeepAlive(this);
 	}
 
 	public String Logs_Path_Get()
@@ -146,7 +143,6 @@ public class DebugLogFile : IDisposable
 		String path2 = path;
 		String path3 = "DebugLogs\\";
 		String result = path2 + path3;
-		GC.KeepAlive(this);
 		return result;
 	}
 
@@ -168,6 +164,5 @@ public class DebugLogFile : IDisposable
 	{
 		Dispose(true);
 		GC.SuppressFinalize(this);
-		GC.KeepAlive(this);
 	}
 }

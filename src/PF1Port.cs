@@ -126,7 +126,6 @@ public partial class PF1Port : IDisposable
         // e.Result is handed to Thread1_RunWorkerCompleted, which casts it back to int for
         // Rx_Process.
         e.Result = status;
-        GC.KeepAlive(this);
     }
 
     void Thread1_ProgressChanged(object sender,
@@ -505,7 +504,6 @@ public partial class PF1Port : IDisposable
                 utils.Dispose();
             if (status_log != null)
                 status_log.Dispose();
-            GC.KeepAlive(this);
         }
     }
 
@@ -517,7 +515,6 @@ public partial class PF1Port : IDisposable
     {
         Dispose(true);
         GC.SuppressFinalize(this);
-        GC.KeepAlive(this);
     }
 
     /// <summary>
@@ -527,13 +524,8 @@ public partial class PF1Port : IDisposable
     /// <returns></returns>
     public bool Com_Write(int com_number)
     {
-        bool yn;
-        // The driver's result is returned unchanged; the GC.KeepAlive calls in this class keep the
-        // object reachable up to that point in each method.
-        bool _result = serial_driver.Com_Write(com_number);
-        GC.KeepAlive(this);
-        yn = _result;
-        return yn;
+        // The driver's result is returned unchanged.
+        return serial_driver.Com_Write(com_number);
     }
 
     /// <summary>
@@ -554,7 +546,6 @@ public partial class PF1Port : IDisposable
     public void Baudrate_Write(int baudrate, SD_LOCK @lock)
     {
         serial_driver.Baudrate_Write(baudrate, @lock);
-        GC.KeepAlive(this);
     }
 
     /// <summary>
@@ -565,7 +556,6 @@ public partial class PF1Port : IDisposable
     public void Bitprotocol_Write(string bitprotocol, SD_LOCK @lock)
     {
         serial_driver.Bitprotocol_Write(bitprotocol, @lock);
-        GC.KeepAlive(this);
     }
 
     /// <summary>
@@ -578,7 +568,6 @@ public partial class PF1Port : IDisposable
     public void Txstartdelay_Write(int txstartdelay)
     {
         serial_driver.Txstartdelay_Write(txstartdelay);
-        GC.KeepAlive(this);
     }
 
     /// <summary>
@@ -591,7 +580,6 @@ public partial class PF1Port : IDisposable
     public void Txchardelay_Write(int txchardelay)
     {
         serial_driver.Txchardelay_Write(txchardelay);
-        GC.KeepAlive(this);
     }
 
     /// <summary>
@@ -600,23 +588,19 @@ public partial class PF1Port : IDisposable
     public void Settings_Unlock_All()
     {
         serial_driver.Settings_Unlock_All();
-        GC.KeepAlive(this);
     }
 
     public void Gui_Show_SerialPort()
     {
         serial_driver.Gui_Show();
-        GC.KeepAlive(this);
     }
     public void Gui_Show_SerialPort_Log()
     {
         serial_driver.Gui_Show_Log();
-        GC.KeepAlive(this);
     }
     public void Gui_Show_Log()
     {
         status_log.Gui_Show();
-        GC.KeepAlive(this);
     }
 
     /// <summary>
@@ -633,8 +617,7 @@ public partial class PF1Port : IDisposable
         // thread_is_busy takes priority over the stored status, so a caller never sees a final
         // status before Rx_Process has finished with it.
         int _status;
-        const bool thread_is_busyTRUE = true;
-        if (thread_is_busy == thread_is_busyTRUE)
+        if (thread_is_busy == true)
         {
             _status = PP_STATUS.RX_BUSY;
         }
@@ -678,7 +661,6 @@ public partial class PF1Port : IDisposable
             // Logged only when an exchange was still waiting; Sleep itself never changes status.
             status_log.Add("Sleep()");
             status_log.Add("");
-            GC.KeepAlive(this);
         }
     }
 
@@ -701,7 +683,6 @@ public partial class PF1Port : IDisposable
     {
         status_log.Add("Close()");
         serial_driver.Port_Close();
-        GC.KeepAlive(this);
     }
 
     /// <summary>
@@ -714,7 +695,6 @@ public partial class PF1Port : IDisposable
         status_log.Add("Reset()");
         serial_driver.Reset();
         serial_driver.Sleep();
-        GC.KeepAlive(this);
     }
 
     /// <summary>
@@ -731,7 +711,6 @@ public partial class PF1Port : IDisposable
             yn = true;
         else
             yn = false;
-        GC.KeepAlive(this);
         return yn;
     }
 
@@ -744,12 +723,10 @@ public partial class PF1Port : IDisposable
     /// <returns></returns>
     public int ErrorCounter_Get_and_Clear()
     {
-        int yn;
         // The count is read and reset in one call, so each failure is reported only once.
         int return_count = error_count;
         error_count = 0;
-        yn = return_count;
-        return yn;
+        return return_count;
     }
 
     /// <summary>
@@ -1006,7 +983,6 @@ public partial class PF1Port : IDisposable
         serial_driver.Tx_Load(packet);
         serial_driver.Tx_Trigger();
         Thread_Start();
-        GC.KeepAlive(this);
     }
 
     /// <summary>
@@ -1025,7 +1001,6 @@ public partial class PF1Port : IDisposable
         // Closes this port's log and the driver's log together.
         this.status_log.CloseLogFile();
         this.serial_driver.CloseLogFile();
-        GC.KeepAlive(this);
     }
 
 }

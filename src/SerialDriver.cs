@@ -174,7 +174,6 @@ partial class SerialDriver : IDisposable
     // IsBusy before calling this.
     status_log.Add("Thread_Start()");
     Thread1.RunWorkerAsync();
-    GC.KeepAlive(this);
   }
 
   /// <summary>
@@ -204,7 +203,6 @@ partial class SerialDriver : IDisposable
     // it again. It is detached first, so sends on a port that stays open attach it only once.
     serial_port.ErrorReceived -= serial_port_ErrorReceived;
     serial_port.ErrorReceived += serial_port_ErrorReceived;
-    GC.KeepAlive(this);
   }
 
   //----------------------------------------------------------
@@ -213,7 +211,6 @@ partial class SerialDriver : IDisposable
   {
     // Removing a handler that is not attached does nothing in C#, so this can run on every close.
     serial_port.ErrorReceived -= serial_port_ErrorReceived;
-    GC.KeepAlive(this);
   }
 
   //-------------------------------------------------------------
@@ -304,7 +301,6 @@ partial class SerialDriver : IDisposable
 			} // if (Thread1.CancellationPending == true)
 		} // while (true)
 
-    GC.KeepAlive(this);
   } // Thread1_DoWork()
 
   //---------------------------------------------------------------
@@ -350,7 +346,6 @@ partial class SerialDriver : IDisposable
       status_log.Add("ERROR - Rx was corrupt - Check your Bit protocol and Baudrate");
     }
     //
-    GC.KeepAlive(this);
   } // Thread1_RunWorkerCompleted()
 
   //-------------------------------------------------------------------
@@ -407,7 +402,6 @@ partial class SerialDriver : IDisposable
 
     // Stopping here makes the 1 ms timer fire once per start.
     ui_update_timer.Stop();
-    GC.KeepAlive(this);
   } // UI_Update_TimerOneShot()
 
   //--------------------------------------------------------------
@@ -417,7 +411,6 @@ partial class SerialDriver : IDisposable
     // Starting an already running timer has no further effect, so several setters in a row give
     // one refresh.
     ui_update_timer.Start();
-    GC.KeepAlive(this);
   } // UI_Update_OnShot_Start()
 
   //----------------------------------------------------------------------
@@ -430,7 +423,6 @@ partial class SerialDriver : IDisposable
     form.Hide() ;
     // The parent is told so it can re-read the settings the user may have changed.
     callback_to_parent.raise_EventHandler(SD_CALLBACK_CMD.CONFIG_OR_STATUS_CHANGED);
-    GC.KeepAlive(this);
   } // form_FormClosing() 
 
   //----------------------------------------------------------------------
@@ -453,7 +445,6 @@ partial class SerialDriver : IDisposable
     cfg_comport = com_select.Items[com_select.SelectedIndex].ToString();
     callback_to_parent.raise_EventHandler(SD_CALLBACK_CMD.CONFIG_OR_STATUS_CHANGED);
     //
-    GC.KeepAlive(this);
   } // com_select_SelectedIndexChanged()
 
   //---------------------------------------------------------------------- 
@@ -502,7 +493,6 @@ partial class SerialDriver : IDisposable
     cfg_baudrate = Convert.ToInt32( baud_select.Items[baud_select.SelectedIndex].ToString());
     callback_to_parent.raise_EventHandler(SD_CALLBACK_CMD.CONFIG_OR_STATUS_CHANGED);
     //
-    GC.KeepAlive(this);
   } // baud_select_SelectedIndexChanged()
 
   //----------------------------------------------------------------------
@@ -510,7 +500,6 @@ partial class SerialDriver : IDisposable
   private void show_log_button_Click(object sender, System.EventArgs e)
   {
     status_log.Gui_Show();
-    GC.KeepAlive(this);
   } // show_log_button_Click()
 	
   //----------------------------------------------------------------------
@@ -521,7 +510,6 @@ partial class SerialDriver : IDisposable
     cfg_bitprotocol = bitprotocol_select.Items[bitprotocol_select.SelectedIndex].ToString();
     callback_to_parent.raise_EventHandler(SD_CALLBACK_CMD.CONFIG_OR_STATUS_CHANGED);
     //
-    GC.KeepAlive(this);
   } // bitprotocol_select_SelectedIndexChanged()
 
   //---------------------------------------------------------------------- 
@@ -530,7 +518,6 @@ partial class SerialDriver : IDisposable
   {
     // OK only hides the window; the selections have already been stored by the change handlers.
     form.Visible = false;
-    GC.KeepAlive(this);
   } // ok_button_Click()
 
   //-------------------------------------------------------------
@@ -636,7 +623,6 @@ partial class SerialDriver : IDisposable
 
     str_to_add = null;
 
-    GC.KeepAlive(this);
   } // JalratiaL1Maintenance_PacketsProcess()
 
 
@@ -840,7 +826,6 @@ partial class SerialDriver : IDisposable
     form.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
     form.Location = cfg_form_location;
     utils.Form_EnsureLocationIsOnScreen(form);
-    GC.KeepAlive(this);
   } // Gui_Create()
 
   //-------------------------------------------------------------
@@ -863,7 +848,6 @@ partial class SerialDriver : IDisposable
     cfg_tx_startdelay      = cfg_file.ReadKeyInt("cfg_tx_startdelay",100);
     cfg_tx_chardelay       = cfg_file.ReadKeyInt("cfg_tx_chardelay",20);
     //
-    GC.KeepAlive(this);
   } // Config_Load()
 
   //-------------------------------------------------------------
@@ -886,7 +870,6 @@ partial class SerialDriver : IDisposable
     // Nothing reaches the file until SaveToFile, after all keys are written.
     cfg_file.SaveToFile();
     status_log.Add("Port configuration - Saved");
-    GC.KeepAlive(this);
   } // Config_Save()
 
   /// <summary>
@@ -973,7 +956,6 @@ partial class SerialDriver : IDisposable
       open_close_button.Enabled = true;
     } // if( com_select.Text == "None" )
     SerialPortNames = null;
-    GC.KeepAlive(this);
   } // ComSelect_Update()
 
   //------------------------------------------------------------
@@ -1011,7 +993,6 @@ partial class SerialDriver : IDisposable
     } // if( cfg_baudrate_locked == USE2 ) else
 
     baud_select.Refresh();
-    GC.KeepAlive(this);
   } // BaudSelect_Update()
 
   //------------------------------------------------------------
@@ -1045,7 +1026,6 @@ partial class SerialDriver : IDisposable
     } // if( cfg_bitprotocol_locked == USE2 ) else
 
     bitprotocol_select.Refresh();
-    GC.KeepAlive(this);
   } // BitprotocolSelect_Update()
 
   //------------------------------------------------------------
@@ -1061,11 +1041,9 @@ partial class SerialDriver : IDisposable
     //
     if( serial_port.IsOpen == USE2 )
     {
-      GC.KeepAlive(this);
       return(true);
     } // if
     status_log.Add("Failure - Attempting to use a port which is NOT open");
-    GC.KeepAlive(this);
     return(false);
   } // IsAvailable()
 
@@ -1081,7 +1059,6 @@ partial class SerialDriver : IDisposable
     //
     if( serial_port.IsOpen == USE2 )
     {
-      GC.KeepAlive(this);
       return(true);
     } // if
 
@@ -1134,7 +1111,6 @@ partial class SerialDriver : IDisposable
       // arrive while reading.
       serial_port.ReadExisting();
     } // while
-    GC.KeepAlive(this);
   } // Rx_Flush()
 
   //----------------------------------------------------------------------
@@ -1423,7 +1399,6 @@ partial class SerialDriver : IDisposable
               rx_chunks.Add(rx_buf);
             }// lock
           } // if( rx_multiple_chunks == USE1 )
-          GC.KeepAlive(this);
           return((int)SD_STATUS.READY_TO_USE);
         } // if( rx_term.Length == 0 )
         else 
@@ -1543,7 +1518,6 @@ partial class SerialDriver : IDisposable
     Thread1.WorkerReportsProgress = false;
      //-----------------------------
     utils.AutoScale_Form( form );
-    GC.KeepAlive(this);
   } // Init()
 
 	//-----------------------------
@@ -1589,7 +1563,6 @@ partial class SerialDriver : IDisposable
         tx_buf = null;
         // The SerialPort object is disposed last, after every user of it has been released.
         if(serial_port != null) {((IDisposable)serial_port).Dispose ();}
-        GC.KeepAlive(this);
     }
   } // Dispose()
 
@@ -1684,7 +1657,6 @@ partial class SerialDriver : IDisposable
         return(true);
       } // if
     } // for
-    GC.KeepAlive(this);
     // False when no listed port matches; the selection is left unchanged.
     return (false );
   } // Com_Write()
@@ -1922,7 +1894,6 @@ partial class SerialDriver : IDisposable
       default  : result.stopbits=StopBits.One;   break;
     } // switch( bitprotocol[2] )
     //
-    GC.KeepAlive(this);
     return(result);
   } // Config_Get()
   //-------------------------------------------------------
@@ -2012,7 +1983,6 @@ partial class SerialDriver : IDisposable
         (tx_mode != (byte)SD_TX_MODE.WAIT_TX_TRIGGER  ) )
     {
       status_log.Add("Tx_Load(uc array) - Fatal Error");
-      GC.KeepAlive(this);
       return (USE0);
     } // if
 
@@ -2052,7 +2022,6 @@ partial class SerialDriver : IDisposable
         (tx_mode != (int)SD_TX_MODE.WAIT_TX_TRIGGER)  )
     {
       status_log.Add("Tx_Load(str) - Fatal Error");
-      GC.KeepAlive(this);
       return (USE0);
     } // if
 
@@ -2060,7 +2029,6 @@ partial class SerialDriver : IDisposable
     // copy.
     data    = Utils.Convert_SysStr_ucArray(@string);
     
-    GC.KeepAlive(this);
     return ( Tx_Load(data));
   } // Tx_Load(str)
 
@@ -2139,7 +2107,6 @@ partial class SerialDriver : IDisposable
   {
     // Utils converts the string to bytes; the mask set earlier is kept.
     Rx_Terminator(Utils.Convert_SysStr_ucArray(_rx_term), _rx_min_len);
-    GC.KeepAlive(this);
   } // Rx_Terminator()
 
   //-------------------------------------------------------
@@ -2350,7 +2317,6 @@ partial class SerialDriver : IDisposable
       if (cfg_comport == "None")
       {
         status_log.Add("Failed to open");
-        GC.KeepAlive(this);
         return(USE0);
       } // cfg_comport
 
@@ -2389,7 +2355,6 @@ partial class SerialDriver : IDisposable
       // This refresh hides the settings window and shows OPEN in its title.
       ui_update_timer.Start(); // to GUI update open / closed status on Text
 
-      GC.KeepAlive(this);
       return(USE1);
     } // if
     else
@@ -2453,7 +2418,6 @@ partial class SerialDriver : IDisposable
     //
     ui_update_timer.Start(); // to GUI update open / closed status on Text
     // The timer refresh sets the button text back to Open Port.
-    GC.KeepAlive(this);
   } // Port_Close()
 
   //----------------------------------------------------------
@@ -2469,7 +2433,6 @@ partial class SerialDriver : IDisposable
     // is the final status, or IDLE after Reset.
     if( Thread1.IsBusy == USE5 )
     {
-      GC.KeepAlive(this);
       return((int)SD_STATUS.NOT_READY);
     } // if
     return(status);
@@ -2501,7 +2464,6 @@ partial class SerialDriver : IDisposable
     result = null;
     // Utils converts the received bytes to a string.
     result = Utils.Convert_ucArray_SysStr(rx_buf);
-    GC.KeepAlive(this);
     return(result); 
   }// Rx_DataGetrx_data_string()
 
@@ -2527,7 +2489,6 @@ partial class SerialDriver : IDisposable
         rx_chunks.RemoveAt(0);
       } // if( rx_chunks.Count != 0 )
     } // lock
-    GC.KeepAlive(this);
     return(result); 
   } // Rx_DataGetMultipleChunks()
 
@@ -2551,7 +2512,6 @@ partial class SerialDriver : IDisposable
         rx_chunks.RemoveAt(0);
       } // if( rx_chunks.Count != 0 )
     } // lock
-    GC.KeepAlive(this);
     return(result); 
   } // Rx_GetDataAs_Terminated_RawChunks()
 
@@ -2587,7 +2547,6 @@ partial class SerialDriver : IDisposable
     // Restores a minimised window and raises it above other windows.
     form.WindowState=System.Windows.Forms.FormWindowState.Normal;
     form.BringToFront();
-    GC.KeepAlive(this);
   } // Gui_Show()
 
   //-------------------------------------------------------
@@ -2600,7 +2559,6 @@ partial class SerialDriver : IDisposable
   {
     // False while the window is hidden, including after OK, close or a port open.
     var result = form.Visible;
-    GC.KeepAlive(this);
     return(result);
   } // Gui_IsVisible()
 
@@ -2612,7 +2570,6 @@ partial class SerialDriver : IDisposable
   public void	Gui_Show_Log()
   {
     status_log.Gui_Show();
-    GC.KeepAlive(this);
   } // Gui_Show_Log()
 
   //----------------------------------------------------------
@@ -2641,7 +2598,6 @@ partial class SerialDriver : IDisposable
       // Repeats until no bytes remain, as more can arrive while reading.
       serial_port.ReadExisting();
     } // while
-    GC.KeepAlive(this);
   } // Reset()
 
   //---------------------------------------------------
@@ -2697,7 +2653,6 @@ partial class SerialDriver : IDisposable
       result = result + " (Parity Error)+f" ;
     } // if( rx_errors )
     
-    GC.KeepAlive(this);
     return(result);
   } // Basic_Port_Info()
 
@@ -2727,7 +2682,6 @@ partial class SerialDriver : IDisposable
         result = "";
       }
     } // lock
-    GC.KeepAlive(this);
   	return(result);
   } // JalratiaL1Maintenance_GetNextPayloadData()
 
@@ -2740,7 +2694,6 @@ partial class SerialDriver : IDisposable
   {
     // Only the status log's file is closed; the driver and port stay usable.
     status_log.CloseLogFile();
-    GC.KeepAlive(this);
   } // CloseLogFile()
 
   //-------------------------------------------------------
@@ -2754,7 +2707,6 @@ partial class SerialDriver : IDisposable
     // in the usual dispose pattern.
     Dispose(true);
     GC.SuppressFinalize(this);
-    GC.KeepAlive(this);
   } // Dispose()
   #endregion
 }

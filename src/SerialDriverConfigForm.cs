@@ -99,7 +99,6 @@ public class SerialDriverConfigForm : IDisposable
 			comport_comboBox.Custom_SelectItem_ByExactString(item);
 		}
 
-		GC.KeepAlive(this);
 	}
 //-----------------------------------------------------------------------------
 	private void Gui_Create()
@@ -203,7 +202,6 @@ public class SerialDriverConfigForm : IDisposable
 		tlp.Custom_ResumeLayout();
 		form.Custom_ResumeLayout();
 
-		GC.KeepAlive(this);		
 	}
 //-----------------------------------------------------------------------------
 	private void Config_Load(SerialDrv_Config cfg_defaults, SD_CFG_LOCKS cfg_locks)
@@ -304,7 +302,6 @@ public class SerialDriverConfigForm : IDisposable
 		// Nothing reaches the disk until this call. Config_Save is called only from Dispose, so
 		// selections are saved when the object is disposed.
 		cfg_file.SaveToFile();
-		GC.KeepAlive(this);
 	}
 //-----------------------------------------------------------------------------
 	private void Config_UpdateLocalVariables()
@@ -342,7 +339,6 @@ public class SerialDriverConfigForm : IDisposable
 		// The parent is notified only after every field of cfg has been set, so a handler calling
 		// Config_Get sees a complete set of values.
 		callback_to_parent.raise_EventHandler(SD_CFG_CALLBACK_CMD.CONFIG_OR_STATUS_CHANGED);
-		GC.KeepAlive(this);
 	}
 //-----------------------------------------------------------------------------
 	private void Comports_UpdateList()
@@ -362,7 +358,6 @@ public class SerialDriverConfigForm : IDisposable
 			// equals the "None" default that Config_Load uses for a missing cfg_comport key.
 			comport_comboBox.Items.Add("None");
 		}
-		GC.KeepAlive(this);
 	}
 //-----------------------------------------------------------------------------
 	public SerialDriverConfigForm(string parent_name, SerialDrv_Config cfg_defaults, SD_CFG_LOCKS cfg_locks)
@@ -389,7 +384,6 @@ public class SerialDriverConfigForm : IDisposable
 		// Scaling is applied last, after Gui_Create has fixed the client size from the panel
 		// layout.
 		utils.AutoScale_Form(form);
-		GC.KeepAlive(this);
 	}
 //-----------------------------------------------------------------------------
 	// Public member functions
@@ -411,13 +405,11 @@ public class SerialDriverConfigForm : IDisposable
 		else form.Location = new Point(0,0);
 		form.WindowState = FormWindowState.Normal;
 		form.BringToFront();	
-		GC.KeepAlive(this);
 	}
 //-----------------------------------------------------------------------------
 	public void Gui_Show_Log()
 	{
 		status_log.Gui_Show();
-		GC.KeepAlive(this);
 	}
 	
 //-----------------------------------------------------------------------------
@@ -578,7 +570,6 @@ public class SerialDriverConfigForm : IDisposable
 			{
 				status_log_.Dispose();
 			}
-			GC.KeepAlive(this);
 		}
 	}
 //-----------------------------------------------------------------------------
@@ -588,6 +579,5 @@ public class SerialDriverConfigForm : IDisposable
 	{
 		Dispose(true);
 		GC.SuppressFinalize(this);
-		GC.KeepAlive(this);
 	}
 }

@@ -154,7 +154,6 @@ public partial class StatusLog : IDisposable
 		Add("Log path = " + debug_log_file.Logs_Path_Get());
 		Add("Log filename = " + "\"" + debug_log_file.Logs_Filename_Get() + ".log\"");
 
-		GC.KeepAlive(this);
 		return;
 	}
 
@@ -167,7 +166,6 @@ public partial class StatusLog : IDisposable
 		e.Cancel = true;
 		
 		form.Hide();
-		GC.KeepAlive(this);
 		return;
 	}
 	
@@ -192,7 +190,6 @@ public partial class StatusLog : IDisposable
 		}
 		
 		this.pause_button.Refresh();
-		GC.KeepAlive(this);
 		return;
 	}
 	
@@ -208,7 +205,6 @@ public partial class StatusLog : IDisposable
 			added_data.Clear();
 			table.Invalidate();
 		}
-		GC.KeepAlive(this);
 		return;
 	}
 	
@@ -230,7 +226,6 @@ public partial class StatusLog : IDisposable
 
 		Clipboard.SetText(string_to_copy);
 		
-		GC.KeepAlive(this);
 		return;
 	}
 
@@ -293,7 +288,6 @@ public partial class StatusLog : IDisposable
 			}
 		}
 		
-		GC.KeepAlive(this);
 		return string_model;
 	}
 
@@ -305,7 +299,6 @@ public partial class StatusLog : IDisposable
 		// caps them at log_size.
 		if(paused == true || form.Visible != true)
 		{
-			GC.KeepAlive(this);
 			return;
 		}
 		
@@ -313,7 +306,6 @@ public partial class StatusLog : IDisposable
 		// the outer call's guard set.
 		if(table_update_busy++ == 1){
 		table_update_busy = 1;
-		GC.KeepAlive(this);
 		return;
 		}
 
@@ -342,7 +334,6 @@ public partial class StatusLog : IDisposable
 
 		// Infinite loop prevention
 		table_update_busy = 0;
-		GC.KeepAlive(this);
 		return;
 	}
 	
@@ -382,7 +373,6 @@ public partial class StatusLog : IDisposable
 		this.form.Controls.Add(this.pause_button);
 		this.form.Controls.Add(this.clear_button);
 		this.form.Controls.Add(this.c2c_button);
-		GC.KeepAlive(this);
 	}
 	
 	// ============================================================================	
@@ -455,7 +445,6 @@ public partial class StatusLog : IDisposable
 		this.c2c_button.Click   += new System.EventHandler(this.c2c_button_Click);
 
 		((System.ComponentModel.ISupportInitialize)(this.table)).EndInit();
-		GC.KeepAlive(this);
 	}
 	
 	// ============================================================================	
@@ -464,7 +453,6 @@ public partial class StatusLog : IDisposable
 	{
 		cfg_file.ReadKeysForm(this.form);
 
-		GC.KeepAlive(this);
 		return;
 	}
 	
@@ -477,7 +465,6 @@ public partial class StatusLog : IDisposable
 		cfg_file.WriteKeyBool("StatusLogWindowVisible", form.Visible == true);
 		cfg_file.SaveToFile();
 		
-		GC.KeepAlive(this);
 		return;
 	}
 	
@@ -503,7 +490,6 @@ public partial class StatusLog : IDisposable
 			if(Thread1.CancellationPending == true)
 			{
 				e.Cancel = true;
-				GC.KeepAlive(this);
 				break;
 			}
    		}
@@ -539,7 +525,6 @@ public partial class StatusLog : IDisposable
 		{
 			thread_status = 3;
 		}
-		GC.KeepAlive(this);
 		return;
 	}
 
@@ -550,19 +535,16 @@ public partial class StatusLog : IDisposable
 		// Rows past the end of table_data get no value and show blank; only column 0 carries text.
 		if(e.RowIndex >= table_data.Count)
 		{
-			GC.KeepAlive(this);
 			return;
 		}
 		
 		if(e.ColumnIndex != 0) 
 		{
-			GC.KeepAlive(this);
 			return;
 		}
 		
 		e.Value = table_data[e.RowIndex];
 		
-		GC.KeepAlive(this);
 		return;
 	}
 
@@ -573,13 +555,11 @@ public partial class StatusLog : IDisposable
 		// sanity check?
 		if(e.RowIndex >= table_data.Count)
 		{
-			GC.KeepAlive(this);
 			return;
 		}
 		
 		int i = e.ColumnIndex;
 		
-		GC.KeepAlive(this);
 		return;
 	}
 
@@ -616,7 +596,6 @@ public partial class StatusLog : IDisposable
 				}
 			}
 		}
-		GC.KeepAlive(this);
 		return;
 	}
 	
@@ -625,7 +604,6 @@ public partial class StatusLog : IDisposable
 	private void table_MouseEnter(Object sender, EventArgs e)
 	{
 		this.table.Focus();
-		GC.KeepAlive(this);
 		return;	
 	}
 	
@@ -634,7 +612,6 @@ public partial class StatusLog : IDisposable
 	private void StatusLog_Shown(Object sender, EventArgs e)
 	{
 		this.utils.AutoScale_Form(this.form);
-		GC.KeepAlive(this);
 	}
 	
 	// ============================================================================	
@@ -655,7 +632,6 @@ public partial class StatusLog : IDisposable
 			// Infinite loop prevention
 			if(parent_status_update_busy++ == 1){
 			parent_status_update_busy = 0;
-			GC.KeepAlive(this);
 			return;
 			}
 			// A STATUS value outside these four cases leaves the indicator colour as it was.
@@ -686,7 +662,6 @@ public partial class StatusLog : IDisposable
 			parent_status_update_busy = 0;
 		}
 	
-		GC.KeepAlive(this);
 		return;
 	}
 
@@ -731,7 +706,6 @@ public partial class StatusLog : IDisposable
 		
 		this.form.WindowState = FormWindowState.Normal;
         this.form.BringToFront();
-		GC.KeepAlive(this);
 		return;	
 	}
 	
@@ -741,7 +715,6 @@ public partial class StatusLog : IDisposable
 	{
         // Close passes through form_FormClosing, which cancels it, so this only hides the window.
         form.Close();
-		GC.KeepAlive(this);
 		return;
 	}
 	
@@ -801,7 +774,6 @@ public partial class StatusLog : IDisposable
 		
 		debug_log_file.Add(string_model);  // assigns a timestamp with the string
 		
-		GC.KeepAlive(this);
 		return;
 	}
 
@@ -886,7 +858,6 @@ public partial class StatusLog : IDisposable
 	public void CloseLogFile()
 	{
 		debug_log_file.CloseLogFile();
-		GC.KeepAlive(this);
 		return;
 	}
 
@@ -895,7 +866,6 @@ public partial class StatusLog : IDisposable
 	public void DeleteAllFiles()
 	{
 		debug_log_file.DeleteAllFiles();
-		GC.KeepAlive(this);
 		return;
 	}
 	
@@ -904,7 +874,6 @@ public partial class StatusLog : IDisposable
 	public String Logs_Path_Get()
 	{	
 		String logs_path = debug_log_file.Logs_Path_Get();
-		GC.KeepAlive(this);
 		return logs_path;
 	}
 
@@ -918,7 +887,6 @@ public partial class StatusLog : IDisposable
 		debug_log_file.Dispose();
 		cfg_file.Dispose();
 		form.Dispose();
-		GC.KeepAlive(this);
 	}
 
 	// ============================================================================	
@@ -935,6 +903,5 @@ public partial class StatusLog : IDisposable
 	{
 		Dispose(true);
 		GC.SuppressFinalize(this);
-		GC.KeepAlive(this);
 	}
 }

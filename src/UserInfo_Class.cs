@@ -32,7 +32,6 @@ public class UserInfo : IDisposable
 	{
 		if(utils != null) utils.Dispose();
 		if(cfg_file != null) cfg_file.Dispose();		
-		GC.KeepAlive(this);
 	}
 //-------------------------------------------------------------------------------------------------
 	public UserInfoData Get_All()
@@ -43,21 +42,18 @@ public class UserInfo : IDisposable
 		user_info_data.license_key = cfg_file.ReadKeyStr("license_key","");
 		user_info_data.licensed = cfg_file.ReadKeyBool("licensed",false);
 		user_info_data.autoscale_factor = cfg_file.ReadKeyFloat("autoscale_factor",1);
-		GC.KeepAlive(this);
 		return user_info_data;
 	}
 //-------------------------------------------------------------------------------------------------
 	public string Get_Email()
 	{	
 		string temp = cfg_file.ReadKeyStr("email","");
-		GC.KeepAlive(this);
 		return temp;	
 	}
 //-------------------------------------------------------------------------------------------------
 	public float Get_AutoScale_Factor()
 	{	
 		float temp = cfg_file.ReadKeyFloat("autoscale_factor",1);
-		GC.KeepAlive(this);
 		return temp;	
 	}
 //-------------------------------------------------------------------------------------------------
@@ -71,7 +67,6 @@ public class UserInfo : IDisposable
 		cfg_file.WriteKeyBool("licensed",user_info_data.licensed);
 		cfg_file.WriteKeyFloat("autoscale_factor",user_info_data.autoscale_factor);
 		cfg_file.SaveToFile();
-		GC.KeepAlive(this);
 	}
 //-------------------------------------------------------------------------------------------------
 	public void Set_AutoScale_Factor(float autoscale_factor)
@@ -80,7 +75,6 @@ public class UserInfo : IDisposable
 		if(autoscale_factor<1 || autoscale_factor >2) autoscale_factor = 1;
 		cfg_file.WriteKeyFloat("autoscale_factor",autoscale_factor);
 		cfg_file.SaveToFile();
-		GC.KeepAlive(this);
 	}
 //-------------------------------------------------------------------------------------------------
 	// Dispose Stuff
@@ -103,6 +97,5 @@ public class UserInfo : IDisposable
 	{
 		Dispose(true);
 		GC.SuppressFinalize(this);
-		GC.KeepAlive(this);
 	}
 }

@@ -86,7 +86,6 @@ public class Custom_BackgroundWorker : BackgroundWorker
             Type st = sender.GetType();
             sender_class_name = st.FullName;
 
-            GC.KeepAlive(this);
             ok = true;
         }
         finally
@@ -104,7 +103,6 @@ public class Custom_BackgroundWorker : BackgroundWorker
     public void Custom_AbortRequest()
     {
         custom_abort = true;
-        GC.KeepAlive(this);
     }
     //---------------------------------------------------
     // custom function
@@ -122,7 +120,6 @@ public class Custom_BackgroundWorker : BackgroundWorker
         custom_abort = false;
         custom_error = false;
         dw_func();
-        GC.KeepAlive(this);
     }
     //---------------------------------------------------
     // custom function
@@ -130,14 +127,12 @@ public class Custom_BackgroundWorker : BackgroundWorker
     {
         // Blocks the worker thread until Custom_DoWork_Release signals the event.
         worker_wait.WaitOne();
-        GC.KeepAlive(this);
     }
     //---------------------------------------------------
     // custom function
     public void Custom_DoWork_Release()
     {
         worker_wait.Set();
-        GC.KeepAlive(this);
     }
     //---------------------------------------------------
     // ProgressChanged event handler
@@ -149,7 +144,6 @@ public class Custom_BackgroundWorker : BackgroundWorker
         custom_user_state = e.UserState;
 
         pc_func();
-        GC.KeepAlive(this);
     }
     //---------------------------------------------------
     // RunWorkerCompleted event handler
@@ -167,7 +161,6 @@ public class Custom_BackgroundWorker : BackgroundWorker
         }
 
         rc_func();
-        GC.KeepAlive(this);
     }
     //---------------------------------------------------
 }

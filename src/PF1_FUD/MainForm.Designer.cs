@@ -37,7 +37,6 @@ namespace PF1_FUD
                         components.Dispose();
                     }
 
-                    System.GC.KeepAlive(this);
                 }
                 finally
                 {

@@ -53,7 +53,6 @@ namespace PF1_FUD
 
             tasks_thread.RunWorkerAsync();
             Utils_Graphics.PictureBox_LoadFromResx("CSM_MSVS_Library", "Priledor_Logo_Colour", logo_pictureBox);
-            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -69,7 +68,6 @@ namespace PF1_FUD
             pf1_port?.Dispose();
             tasks_thread?.Dispose();
             status_log?.Dispose();
-            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -213,7 +211,6 @@ namespace PF1_FUD
                         task_mgr.user_msg = "Firmware write FAILED";
                     }
 
-                    GC.KeepAlive(this);
                 }
                 else
                 {
@@ -223,7 +220,6 @@ namespace PF1_FUD
                                         "3. Wait a few seconds\r\n" +
                                         "4. Click - Find PF1";
 
-                    GC.KeepAlive(this);
                 }
             }
         }
@@ -272,7 +268,6 @@ namespace PF1_FUD
                                         "3. Wait a few seconds\r\n" +
                                         "4. Click - Find PF1";
 
-                    GC.KeepAlive(this);
                 }
                 else
                 {
@@ -336,14 +331,12 @@ namespace PF1_FUD
                     {
                         task_mgr.bin_file_found = true;
                         task_mgr.bin_file_ver = regex_match.Value;
-                        GC.KeepAlive(this);
                         return true;
                     }
                 }
             }
 
             status_log.Add("ERROR - Unable to find suitable binary file");
-            GC.KeepAlive(this);
             return false;
         }
 
@@ -370,13 +363,11 @@ namespace PF1_FUD
                     task_mgr.pf1_comport = comport;
 
                     status_log.Add("FOUND at " + comport);
-                    GC.KeepAlive(this);
                     return true;
                 }
             }
 
             status_log.Add("PF1 not found on any Comport");
-            GC.KeepAlive(this);
             return false;
         }
 
@@ -397,7 +388,6 @@ namespace PF1_FUD
                 task_mgr.pf1_info_got = true;
             }
 
-            GC.KeepAlive(this);
             return task_mgr.pf1_info_got;
         }
 
@@ -419,7 +409,6 @@ namespace PF1_FUD
 
             rx_data = pf1_port.Rx_Data_Read();
             status_log.Add("Rx - " + ((rx_data != null) ? rx_data : "no reply"));
-            GC.KeepAlive(this);
             return rx_data;
         }
 
@@ -434,12 +423,10 @@ namespace PF1_FUD
             if (Utils_File.File_Copy(task_mgr.bin_file, task_mgr.mounted_path) == true)
             {
                 status_log.Add("WRITTEN to " + task_mgr.mounted_path);
-                GC.KeepAlive(this);
                 return true;
             }
 
             status_log.Add("ERROR - Unable to write the binary to " + task_mgr.mounted_path);
-            GC.KeepAlive(this);
             return false;
         }
 
@@ -502,13 +489,11 @@ namespace PF1_FUD
                 task_mgr.mounted_path = mounted_path;
 
                 status_log.Add("FOUND at " + task_mgr.mounted_path);
-                GC.KeepAlive(this);
                 return true;
             }
             else
             {
                 status_log.Add("Bootloader Drive mount not found");
-                GC.KeepAlive(this);
                 return false;
             }
         }
@@ -549,7 +534,6 @@ namespace PF1_FUD
                     break;
             }
 
-            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -579,7 +563,6 @@ namespace PF1_FUD
                 status_log.Gui_Show();
             }
 
-            GC.KeepAlive(this);
         }
     }
 }
