@@ -11,7 +11,6 @@ using System.Collections;
 using System.Data.Common;
 using System.Drawing;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 public class ConfigFile : IDisposable
@@ -153,7 +152,7 @@ public class ConfigFile : IDisposable
 		return text;
 	}
 
-	public bool ReadKeyBool(String key, [MarshalAs(UnmanagedType.U1)] bool default_value)
+	public bool ReadKeyBool(String key, bool default_value)
 	{
 		// Reads back the "True" or "False" that WriteKeyBool stores.
 		bool result = Convert.ToBoolean(ReadKeyStr(key, Convert.ToString(default_value)));
@@ -244,7 +243,7 @@ public class ConfigFile : IDisposable
 		WriteKeyStr(key, Convert.ToString(value));
 	}
 
-	public void WriteKeyBool(String key, [MarshalAs(UnmanagedType.U1)] bool value)
+	public void WriteKeyBool(String key, bool value)
 	{
 		WriteKeyStr(key, Convert.ToString(value));
 	}
@@ -423,7 +422,7 @@ public class ConfigFile : IDisposable
 		streamWriter.Close();
 	}
 
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	protected virtual void Dispose(bool disposing)
 	{
 		if (disposing)
 		{

@@ -8,7 +8,6 @@
 using System;
 using System.Data.Common;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 public class DebugLogFile : IDisposable
@@ -25,7 +24,7 @@ public class DebugLogFile : IDisposable
 
 	private DateTime date_prev;
 
-	public DebugLogFile(String filename, [MarshalAs(UnmanagedType.U1)] bool enabled)
+	public DebugLogFile(String filename, bool enabled)
 	{
 		utils = new Utils();
 		this.enabled = enabled;
@@ -152,7 +151,7 @@ public class DebugLogFile : IDisposable
 		return filename_with_date_prefix;
 	}
 
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	protected virtual void Dispose(bool disposing)
 	{
 		if (disposing)
 		{

@@ -15,7 +15,6 @@ using System.Drawing;
 using System.IO.Ports;
 using System.Threading;
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
 
 /// <summary>
 /// SHS (Serial High Speed) Serial driver for jalraTia intelligent boards
@@ -1032,7 +1031,6 @@ partial class SerialDriver : IDisposable
   /// <summary>
   /// IsAvailable : 
   /// </summary>
-  [return: MarshalAs(UnmanagedType.U1)]
   private Boolean IsAvailable()
   {
     // Returns whether the port is open and logs a failure when it is not; Tx_Load uses it to
@@ -1051,7 +1049,6 @@ partial class SerialDriver : IDisposable
   /// <summary>
   /// IsAvailable_NoErrorLogging : 
   /// </summary>
-  [return: MarshalAs(UnmanagedType.U1)]
   private Boolean IsAvailable_NoErrorLogging()
   {
     // Same test as IsAvailable, without the log entry.
@@ -1127,7 +1124,6 @@ partial class SerialDriver : IDisposable
   /// <summary>
   /// Rx_Terminator_CheckForMatch : Generic
   /// </summary>
-    [return: MarshalAs(UnmanagedType.U1)]
     private Boolean Rx_Terminator_CheckForMatch(byte [] uc_array1, int idx1, byte [] uc_array2, int idx2,int length)
   {
     // Compares length bytes of uc_array1 from idx1 with uc_array2 from idx2. Null arrays, or a
@@ -1425,7 +1421,7 @@ partial class SerialDriver : IDisposable
   /// gui_only - transparent mode can optionaly have port open/close controls removed.
   /// status_log_in_asciim - if messages are in ascii or as a decimal number.
   /// </remarks>
-  private void Init(string _name, [MarshalAs(UnmanagedType.U1)]bool _status_log_in_asciim, SD_GUI_ONLY _gui_only)
+  private void Init(string _name, bool _status_log_in_asciim, SD_GUI_ONLY _gui_only)
   {
     // Order matters here. The timer and triggers exist before any setter starts them, and
     // status_log exists before ComSelect_Update logs. Config_Load runs before Gui_Create reads
@@ -1526,7 +1522,7 @@ partial class SerialDriver : IDisposable
   /// Dispose : Tidy up
   /// </summary>
   /// <remarks>By setting them to null, causes the garbage collecter to clean up even when programmer does not delete.</remarks>
-  protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+  protected virtual void Dispose(bool disposing)
   {
     // Config_Save runs before the form is disposed because it reads the form's geometry. The port
     // is closed before the controls are disposed because Port_Close touches com_select and the UI
@@ -1590,7 +1586,7 @@ partial class SerialDriver : IDisposable
   /// <param name="_name">Name of comport or instrument</param>
   /// <param name="_status_log_in_ascii">status log built in ascii or binary</param>
   /// <param name="_gui_only">Specified if yes or no to gui stuff</param>
-  public SerialDriver( string _name, [MarshalAs(UnmanagedType.U1)] bool _status_log_in_ascii,SD_GUI_ONLY _gui_only)
+  public SerialDriver( string _name, bool _status_log_in_ascii,SD_GUI_ONLY _gui_only)
   {
     // Runs all setup in Init, which also builds the hidden settings window and applies the saved
     // configuration.
@@ -1604,7 +1600,7 @@ partial class SerialDriver : IDisposable
     /// </summary>
     /// <param name="_name">Name of comport or instrument</param>
     /// <param name="_status_log_in_ascii">status log built in ascii or binary</param>
-    public SerialDriver( string _name, [MarshalAs(UnmanagedType.U1)] bool _status_log_in_ascii)
+    public SerialDriver( string _name, bool _status_log_in_ascii)
   {
     // Same as the three-argument form, with the open/close button shown.
     Init( _name, _status_log_in_ascii,SD_GUI_ONLY.NO);
@@ -1630,7 +1626,6 @@ partial class SerialDriver : IDisposable
   /// Com_Write : Select comport by changing gui drop down
   /// </summary>
   /// <param name="com_number"> 1 to n</param>
-  [return: MarshalAs (UnmanagedType.U1)]
   public Boolean Com_Write( int com_number )
   {
     int index;
@@ -1940,7 +1935,6 @@ partial class SerialDriver : IDisposable
   /// <summary>
   /// Tx_Mode : Open the port and wait for messages to be loaded
   /// </summary>
-  [return: MarshalAs (UnmanagedType.U1)]
   public bool Tx_Mode()
   {
     // Opens the port if needed, clears all buffers and then waits for Tx_Load calls. It returns
@@ -1971,7 +1965,6 @@ partial class SerialDriver : IDisposable
   /// <param name="data"> 
   /// byte value 0-255  to send
   /// </param>
-  [return: MarshalAs (UnmanagedType.U1)]
   public Boolean Tx_Load(byte[] data)
   {
     // Appends to whatever was loaded since Tx_Mode, so loading 10 bytes and then 20 leaves tx_head
@@ -2007,7 +2000,6 @@ partial class SerialDriver : IDisposable
   /// <param name="string"> 
   /// string of characters 
   /// </param>
-  [return: MarshalAs (UnmanagedType.U1)]
   public Boolean Tx_Load(string @string)
   {
     byte[] data = null;
@@ -2294,7 +2286,6 @@ partial class SerialDriver : IDisposable
   /// <summary>
   /// PortOpen : Routine to open com port correctly with error Port_Open_Error() to indicate status
   /// </summary>
-  [return: MarshalAs (UnmanagedType.U1)]
   public Boolean Port_Open()
   {
     // Returns true when the port is open after the call. The cfg_ values are applied only when the
@@ -2371,7 +2362,6 @@ partial class SerialDriver : IDisposable
   /// <summary>
   /// Port_Open_Error :
   /// </summary>
-  [return: MarshalAs (UnmanagedType.U1)]
   public Boolean Port_Open_Error()
   {
     Boolean result;
@@ -2554,7 +2544,6 @@ partial class SerialDriver : IDisposable
   /// <summary>
   /// Gui_IsVisible : 
   /// </summary>
-  [return: MarshalAs (UnmanagedType.U1)]
   public Boolean Gui_IsVisible()
   {
     // False while the window is hidden, including after OK, close or a port open.

@@ -628,7 +628,7 @@ public partial class Utils : IDisposable
     /// Maps a few ASCII control codes to their standard short names, and returns "" for any other
     /// char.
     /// </summary>
-    public static string Ascii_ControlChar_To_Name([MarshalAs(UnmanagedType.U2)] char w_char)
+    public static string Ascii_ControlChar_To_Name(char w_char)
     {
         switch (w_char)
         {
@@ -646,7 +646,7 @@ public partial class Utils : IDisposable
     /// <summary>
     /// True for the printable ASCII range 32 (space) to 126 ('~').
     /// </summary>
-    public static bool Ascii_IsCharPrintable([MarshalAs(UnmanagedType.U2)] char w_char)
+    public static bool Ascii_IsCharPrintable(char w_char)
     {
         if (w_char >= 32 && w_char <= 126) return true;
         else return false;

@@ -8,7 +8,6 @@ using System;
 using System.Collections;
 using System.Data.Common;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Ionic.Zip;
 
@@ -72,7 +71,6 @@ public partial class Utils_File : IDisposable
 		return array;
 	}
 
-	[return:MarshalAs(UnmanagedType.U1)]
 	public static bool Filename_Exists(String path_and_filename)
 	{
 		return File.Exists(path_and_filename);
@@ -121,14 +119,12 @@ public partial class Utils_File : IDisposable
 		return text3;
 	}
 
-	[return:MarshalAs(UnmanagedType.U1)]
 	public static bool File_Copy(String src_path, String src_filename, String dest_path)
 	{
 		// Passes null as the fourth argument of the fuller overload.
 		return File_Copy(src_path, src_filename, dest_path, null);
 	}
 
-	[return:MarshalAs(UnmanagedType.U1)]
 	public static bool File_Copy(String src_path_and_filename, String dest_path)
 	{
 		String text = null;
@@ -142,7 +138,6 @@ public partial class Utils_File : IDisposable
 	/// Copies src_path\src_filename into dest_path, under dest_filename or, when that is null, under
 	/// the same name, replacing a file already there. Returns false when the copy fails.
 	/// </summary>
-	[return:MarshalAs(UnmanagedType.U1)]
 	public static bool File_Copy(String src_path, String src_filename, String dest_path, String dest_filename)
 	{
 		if (dest_filename == null)
@@ -217,7 +212,7 @@ public partial class Utils_File : IDisposable
 		}
 	}
 
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	protected virtual void Dispose(bool disposing)
 	{
 		if (disposing)
 		{

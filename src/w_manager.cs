@@ -9,7 +9,6 @@
 using System;
 using System.IO.Ports;
 using System.ComponentModel;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Management;
 
@@ -106,7 +105,6 @@ public class Custom_BackgroundWorker : BackgroundWorker
     }
     //---------------------------------------------------
     // custom function
-    [return: MarshalAs(UnmanagedType.U1)]
     public bool Custom_WasAbortRequested()
     {
         bool r = custom_abort;
