@@ -2,7 +2,7 @@
  * Keeps the user's e-mail, licence key, licensed flag and display scale factor in a config file
  * that UserInfo opens once in its constructor. Getters always read from that file, defaulting to
  * empty text, false or 1 when a key is missing. Each setter writes its keys and saves immediately.
- * Dispose releases the config file and the utility object through Zzz_Finalize.
+ * Dispose releases the config file and the utility object through DisposeManaged.
  */
 using System;
 using System.Linq;
@@ -28,7 +28,7 @@ public class UserInfo : IDisposable
 		cfg_file = new ConfigFile("app_resu_noitamrofni");
 	}
 //-------------------------------------------------------------------------------------------------
-	private void Zzz_Finalize()
+	private void DisposeManaged()
 	{
 		if(utils != null) utils.Dispose();
 		if(cfg_file != null) cfg_file.Dispose();		
@@ -47,14 +47,12 @@ public class UserInfo : IDisposable
 //-------------------------------------------------------------------------------------------------
 	public string Get_Email()
 	{	
-		string temp = cfg_file.ReadKeyStr("email","");
-		return temp;	
+		return cfg_file.ReadKeyStr("email","");
 	}
 //-------------------------------------------------------------------------------------------------
 	public float Get_AutoScale_Factor()
 	{	
-		float temp = cfg_file.ReadKeyFloat("autoscale_factor",1);
-		return temp;	
+		return cfg_file.ReadKeyFloat("autoscale_factor",1);
 	}
 //-------------------------------------------------------------------------------------------------
 	public void Set_All(UserInfoData _user_info_data)
@@ -89,7 +87,7 @@ public class UserInfo : IDisposable
 		{	// dispose managed resources
 			// Reached only through the public Dispose. No finalizer exists, so the non-disposing
 			// path does nothing.
-			Zzz_Finalize();
+			DisposeManaged();
 		}	
 	}
 
