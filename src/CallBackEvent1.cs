@@ -31,8 +31,7 @@ public class CallBackEvent1
 
 	public void raise_EventHandler(Object obj)
 	{
-		bool flag = _CallBackEvent1 != null;
-		if (flag)
+		if (_CallBackEvent1 != null)
 		{
 			_CallBackEvent1(obj);
 		}

@@ -49,11 +49,8 @@ public class ConfigFile : IDisposable
 		// The config folder sits at a fixed place under the user's profile and is created on first
 		// use, so later saves can write into it.
 		string path = System.Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "\\" + "Priledor\\PF1_FUD\\";
-		String path2 = path;
-		String path3 = "Config\\";
-		cfg_path = path2 + path3;
-		bool flag = !Directory.Exists(cfg_path);
-		if (flag)
+		cfg_path = path + "Config\\";
+		if (!Directory.Exists(cfg_path))
 		{
 			Directory.CreateDirectory(cfg_path);
 		}
@@ -61,8 +58,7 @@ public class ConfigFile : IDisposable
 		// Any extension on the given name is replaced, so "Main" and "Main.ini" both map to
 		// Main.cfg.
 		cfg_file = Path.ChangeExtension(cfg_file, "cfg");
-		bool flag2 = !File.Exists(cfg_file);
-		if (flag2)
+		if (!File.Exists(cfg_file))
 		{
 			streamWriter = File.CreateText(cfg_file);
 			streamWriter.Close();
@@ -92,15 +88,13 @@ public class ConfigFile : IDisposable
 			};
 			// Only the first separator splits, so a value may itself hold an equals sign.
 			array = line.Split(separator, 2);
-			bool flag3 = array.Length == 2;
-			if (flag3)
+			if (array.Length == 2)
 			{
 				array[0] = array[0].Trim();
 				array[1] = array[1].Trim();
 				// Lines with an empty key or value are skipped, and a key containing "//" marks a
 				// comment line.
-				bool flag4 = array[0] != "" && array[1] != "" && !array[0].Contains("//");
-				if (flag4)
+				if (array[0] != "" && array[1] != "" && !array[0].Contains("//"))
 				{
 					cfg_keys.Add(array[0]);
 					cfg_values.Add(array[1]);
@@ -137,11 +131,10 @@ public class ConfigFile : IDisposable
 	public String ReadKeyStr(String key, String default_value)
 	{
 		String text = null;
-		int num = cfg_keys.IndexOf(key);
-		bool flag = num != -1;
-		if (flag)
+		int idx = cfg_keys.IndexOf(key);
+		if (idx != -1)
 		{
-			text = cfg_values[num].ToString();
+			text = cfg_values[idx].ToString();
 		}
 		else
 		{
@@ -184,8 +177,7 @@ public class ConfigFile : IDisposable
 		// returned when Utils_File.File_Text_ReadAll yields null.
 		path = cfg_path + "\\" + name + " - " + text_block_name + ".txt";
 		arrayList = Utils_File.File_Text_ReadAll(path);
-		bool flag = arrayList != null;
-		if (flag)
+		if (arrayList != null)
 		{
 			array = (String[])arrayList.ToArray(typeof(String));
 		}
@@ -200,32 +192,28 @@ public class ConfigFile : IDisposable
 	{
 		// A null value is stored as an empty string, which the constructor skips on the next load,
 		// so such a key does not survive a save and reload.
-		bool flag = value == null;
-		if (flag)
+		if (value == null)
 		{
 			value = "";
 		}
-		int num = cfg_keys.IndexOf(key);
-		bool flag2 = num != -1;
-		if (flag2)
+		int idx = cfg_keys.IndexOf(key);
+		if (idx != -1)
 		{
 			// A changed value is removed and re-added, which moves the key to the end of the list
 			// and so to the end of the saved file; an unchanged value keeps its place.
-			bool flag3 = cfg_values[num] == null;
-			if (flag3)
+			if (cfg_values[idx] == null)
 			{
-				cfg_keys.RemoveAt(num);
-				cfg_values.RemoveAt(num);
+				cfg_keys.RemoveAt(idx);
+				cfg_values.RemoveAt(idx);
 				cfg_keys.Add(key);
 				cfg_values.Add(value);
 			}
 			else
 			{
-				bool flag4 = cfg_values[num].ToString() != value;
-				if (flag4)
+				if (cfg_values[idx].ToString() != value)
 				{
-					cfg_keys.RemoveAt(num);
-					cfg_values.RemoveAt(num);
+					cfg_keys.RemoveAt(idx);
+					cfg_values.RemoveAt(idx);
 					cfg_keys.Add(key);
 					cfg_values.Add(value);
 				}
@@ -258,39 +246,29 @@ public class ConfigFile : IDisposable
 		// The form is first passed to utils.AutoScale_Form_Undo, and only then are its location
 		// and size read.
 		utils.AutoScale_Form_Undo(form);
-		Point location = form.Location;
-		cfg_form_location = location;
-		int x = cfg_form_location.X;
-		WriteKeyInt("Form_location.X", x);
-		int y = cfg_form_location.Y;
-		WriteKeyInt("Form_location.Y", y);
-		Size size = form.Size;
-		cfg_form_size = size;
+		cfg_form_location = form.Location;
+		WriteKeyInt("Form_location.X", cfg_form_location.X);
+		WriteKeyInt("Form_location.Y", cfg_form_location.Y);
+		cfg_form_size = form.Size;
 		Size maximumSize = form.MaximumSize;
 		// A zero maximum dimension means no limit; otherwise the stored size is clamped, e.g. a
 		// width of 1200 with MaximumSize.Width 1000 is saved as 1000.
-		bool flag = maximumSize.Width != 0 && cfg_form_size.Width > maximumSize.Width;
-		if (flag)
+		if (maximumSize.Width != 0 && cfg_form_size.Width > maximumSize.Width)
 		{
 			cfg_form_size.Width = maximumSize.Width;
 		}
-		bool flag2 = maximumSize.Height != 0 && cfg_form_size.Height > maximumSize.Height;
-		if (flag2)
+		if (maximumSize.Height != 0 && cfg_form_size.Height > maximumSize.Height)
 		{
 			cfg_form_size.Height = maximumSize.Height;
 		}
-		int width2 = cfg_form_size.Width;
-		WriteKeyInt("Form_size.Width", width2);
-		int height = cfg_form_size.Height;
-		WriteKeyInt("Form_size.Height", height);
+		WriteKeyInt("Form_size.Width", cfg_form_size.Width);
+		WriteKeyInt("Form_size.Height", cfg_form_size.Height);
 	}
 
 	public void WriteTextLines(String text_block_name, String[] lines)
 	{
-		StreamWriter streamWriter = null;
-		String text = null;
-		text = cfg_path + "\\" + name + " - " + text_block_name;
-		streamWriter = utils.File_Text_CreateStreamWriter(text, "txt", false);
+		String path_and_filename = cfg_path + "\\" + name + " - " + text_block_name;
+		StreamWriter streamWriter = utils.File_Text_CreateStreamWriter(path_and_filename, "txt", false);
 		utils.File_Text_StreamWriter_AddLines(streamWriter, lines);
 		streamWriter.Close();
 	}
@@ -299,17 +277,13 @@ public class ConfigFile : IDisposable
 	{
 		// The minimum doubles as the default: with min 300x300 and a stored width of 250, the
 		// width is raised to 300.
-		int width = min.Width;
-		cfg_form_size.Width = ReadKeyInt("Form_size.Width", width);
-		int height3 = min.Height;
-		cfg_form_size.Height = ReadKeyInt("Form_size.Height", height3);
-		bool flag = cfg_form_size.Width < min.Width;
-		if (flag)
+		cfg_form_size.Width = ReadKeyInt("Form_size.Width", min.Width);
+		cfg_form_size.Height = ReadKeyInt("Form_size.Height", min.Height);
+		if (cfg_form_size.Width < min.Width)
 		{
 			cfg_form_size.Width = min.Width;
 		}
-		bool flag2 = cfg_form_size.Height < min.Height;
-		if (flag2)
+		if (cfg_form_size.Height < min.Height)
 		{
 			cfg_form_size.Height = min.Height;
 		}
@@ -318,10 +292,8 @@ public class ConfigFile : IDisposable
 
 	public Point ReadKeysFormLocation(Point defaults)
 	{
-		int x2 = defaults.X;
-		cfg_form_location.X = ReadKeyInt("Form_location.X", x2);
-		int y = defaults.Y;
-		cfg_form_location.Y = ReadKeyInt("Form_location.Y", y);
+		cfg_form_location.X = ReadKeyInt("Form_location.X", defaults.X);
+		cfg_form_location.Y = ReadKeyInt("Form_location.Y", defaults.Y);
 		return cfg_form_location;
 	}
 
@@ -329,18 +301,12 @@ public class ConfigFile : IDisposable
 	{
 		// Defaults are 300x300 at (0,0) when no keys are stored; only the width is further raised
 		// to the form's MinimumSize, and only when that width is nonzero.
-		Size size = new Size(300, 300);
-		Size size2 = ReadKeysFormSize(size);
-		cfg_form_size = size2;
-		Point point = new Point(0, 0);
-		Point point2 = ReadKeysFormLocation(point);
-		cfg_form_location = point2;
+		cfg_form_size = ReadKeysFormSize(new Size(300, 300));
+		cfg_form_location = ReadKeysFormLocation(new Point(0, 0));
 		Size minimumSize = form.MinimumSize;
-		bool flag = minimumSize.Width != 0;
-		if (flag)
+		if (minimumSize.Width != 0)
 		{
-			bool flag2 = cfg_form_size.Width < minimumSize.Width;
-			if (flag2)
+			if (cfg_form_size.Width < minimumSize.Width)
 			{
 				cfg_form_size.Width = minimumSize.Width;
 			}
@@ -350,53 +316,46 @@ public class ConfigFile : IDisposable
 		form.StartPosition = FormStartPosition.Manual;
 		form.Location = cfg_form_location;
 		utils.Form_EnsureLocationIsOnScreen(form);
-		Size size3 = cfg_form_size;
-		form.Size = size3;
+		form.Size = cfg_form_size;
 	}
 
 	public void RemoveAllKeysContaining(String key)
 	{
-		bool flag = true;
-		int num = 0;
-		bool flag2 = false;
+		int idx = 0;
+		bool removed_any = false;
 		String text = null;
-		// Removing at num shifts the next key into num, which the loop then steps past, so the
+		// Removing at idx shifts the next key into idx, which the loop then steps past, so the
 		// pass repeats until a full pass removes nothing.
 		do
 		{
-			flag2 = false;
-			for (num = 0; num < cfg_keys.Count; num++)
+			removed_any = false;
+			for (idx = 0; idx < cfg_keys.Count; idx++)
 			{
-				text = Convert.ToString(cfg_keys[num]);
+				text = Convert.ToString(cfg_keys[idx]);
 				// Any key containing the text as a substring is removed, so "Form" also removes
 				// "Form_location.X".
-				bool flag3 = text.Contains(key) == flag;
-				if (flag3)
+				if (text.Contains(key))
 				{
-					cfg_keys.RemoveAt(num);
-					cfg_values.RemoveAt(num);
-					flag2 = true;
+					cfg_keys.RemoveAt(idx);
+					cfg_values.RemoveAt(idx);
+					removed_any = true;
 				}
 			}
 		}
-		while (flag2 == flag);
+		while (removed_any);
 	}
 
 	public void SaveToFile()
 	{
-		bool flag = true;
-		int num = 0;
+		int idx = 0;
 		StreamWriter streamWriter = null;
 		String text = null;
-		String text2 = null;
-		bool flag2 = !Directory.Exists(cfg_path);
-		if (flag2)
+		if (!Directory.Exists(cfg_path))
 		{
 			Directory.CreateDirectory(cfg_path);
 		}
 		// The old file is deleted and rewritten in list order, one key=value line per entry.
-		bool flag3 = File.Exists(cfg_file) == flag;
-		if (flag3)
+		if (File.Exists(cfg_file))
 		{
 			File.Delete(cfg_file);
 		}
@@ -406,18 +365,15 @@ public class ConfigFile : IDisposable
 		}
 		catch (Exception ex)
 		{
-			String text5 = ex.Message;
-			text = "Unable to CREATE config file - " + name + "\r\n" + text5;
+			text = "Unable to CREATE config file - " + name + "\r\n" + ex.Message;
 			MessageBox.Show(text, "Fatal Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			return;
 		}
-		while (num < cfg_keys.Count)
+		while (idx < cfg_keys.Count)
 		{
-			String text6 = cfg_values[num].ToString();
-			text2 = "=";
-			text = cfg_keys[num].ToString() + text2 + text6;
+			text = cfg_keys[idx].ToString() + "=" + cfg_values[idx].ToString();
 			streamWriter.WriteLine(text);
-			num++;
+			idx++;
 		}
 		streamWriter.Close();
 	}

@@ -30,8 +30,7 @@ public class DebugLogFile : IDisposable
 		this.enabled = enabled;
 		filename_basic = filename;
 		file_stream = null;
-		DateTime dateTime = DateTime.Now;
-		date_prev = dateTime;
+		date_prev = DateTime.Now;
 		// These banner lines also open the first file, because file_stream is still null; when
 		// logging is disabled they are dropped.
 		Add("---------------------------------------------");
@@ -44,15 +43,13 @@ public class DebugLogFile : IDisposable
 		CloseLogFile();
 		if (utils != null)
 		{
-			((IDisposable)utils).Dispose();
+			utils.Dispose();
 		}
 	}
 
 	public void Add(String entry)
 	{
-		bool flag = true;
-		String text = null;
-		if (enabled == flag)
+		if (enabled)
 		{
 			lock (this)
 			{
@@ -60,26 +57,20 @@ public class DebugLogFile : IDisposable
 				// Rolls over when the day-of-year differs from the last open or no stream exists;
 				// the new name is the date as yyyy_MM_dd, then " - ", then the basic name, with a
 				// .log extension.
-				bool flag4 = dateTime.DayOfYear != date_prev.DayOfYear || file_stream == null;
-				if (flag4)
+				if (dateTime.DayOfYear != date_prev.DayOfYear || file_stream == null)
 				{
-					text = Logs_Path_Get();
-					String text6 = filename_basic;
-					String text7 = dateTime.ToString("yyyy_MM_dd - ");
-					filename_with_date_prefix = text7 + text6;
-					bool flag5 = file_stream != null;
-					if (flag5)
+					filename_with_date_prefix = dateTime.ToString("yyyy_MM_dd - ") + filename_basic;
+					if (file_stream != null)
 					{
 						file_stream.Close();
 					}
-					file_stream = utils.File_Text_CreateStreamWriter(text, filename_with_date_prefix, "log", true);
+					file_stream = utils.File_Text_CreateStreamWriter(Logs_Path_Get(), filename_with_date_prefix, "log", true);
 					// AutoFlush together with the explicit Flush puts each line on disk as it is
 					// written.
 					file_stream.AutoFlush = true;
 					date_prev = dateTime;
 				}
-				bool flag6 = file_stream != null;
-				if (flag6)
+				if (file_stream != null)
 				{
 					// Each line is prefixed with the local time, e.g. an entry written at 14:05:09
 					// reads "14:05:09 - entry".
@@ -95,16 +86,11 @@ public class DebugLogFile : IDisposable
 		// Takes the lock Add holds, so a close never runs in the middle of a write.
 		lock (this)
 		{
-			bool flag = file_stream != null;
-			if (flag)
+			if (file_stream != null)
 			{
 				file_stream.Flush();
 				file_stream.Close();
-				StreamWriter streamWriter = file_stream;
-				if (streamWriter != null)
-				{
-					streamWriter.Dispose();
-				}
+				file_stream.Dispose();
 				// Clearing the field lets the next Add open a fresh stream.
 				file_stream = null;
 			}
@@ -113,10 +99,7 @@ public class DebugLogFile : IDisposable
 
 	public void DeleteAllFiles()
 	{
-		bool flag = true;
-		Exception ex = null;
-		bool flag2 = Directory.Exists(Logs_Path_Get()) == flag;
-		if (flag2)
+		if (Directory.Exists(Logs_Path_Get()))
 		{
 			// Today's open file is closed first, so it can be deleted and the next Add starts a
 			// new one.
@@ -127,11 +110,9 @@ public class DebugLogFile : IDisposable
 				// message box instead of being thrown.
 				Directory.Delete(Logs_Path_Get(), true);
 			}
-			catch (Exception exception)
+			catch (Exception ex)
 			{
-				ex = exception;
-				String text2 = "Unable to delete all log files. Access denied to one or more files";
-				MessageBox.Show(ex.Message, text2, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+				MessageBox.Show(ex.Message, "Unable to delete all log files. Access denied to one or more files", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			}
 		}
 	}
@@ -139,10 +120,7 @@ public class DebugLogFile : IDisposable
 	public String Logs_Path_Get()
 	{
 		string path = System.Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "\\" + "Priledor\\PF1_FUD\\";
-		String path2 = path;
-		String path3 = "DebugLogs\\";
-		String result = path2 + path3;
-		return result;
+		return path + "DebugLogs\\";
 	}
 
 	public String Logs_Filename_Get()

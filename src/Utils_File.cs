@@ -27,20 +27,17 @@ public partial class Utils_File : IDisposable
 	/// </summary>
 	public static String[] Filename_GetList(String path)
 	{
-		String[] array = Filename_GetList(path, "*", FileKeepPath.NO, FileKeepExt.NO);
-		return array;
+		return Filename_GetList(path, "*", FileKeepPath.NO, FileKeepExt.NO);
 	}
 
 	public static String[] Filename_GetList(String path, String extension)
 	{
-		String[] array = Filename_GetList(path, extension, FileKeepPath.NO, FileKeepExt.NO);
-		return array;
+		return Filename_GetList(path, extension, FileKeepPath.NO, FileKeepExt.NO);
 	}
 
 	public static String[] Filename_GetList(String path, FileKeepPath file_keep_path, FileKeepExt file_keep_ext)
 	{
-		String[] array = Filename_GetList(path, "*", file_keep_path, file_keep_ext);
-		return array;
+		return Filename_GetList(path, "*", file_keep_path, file_keep_ext);
 	}
 
 	/// <summary>
@@ -78,9 +75,7 @@ public partial class Utils_File : IDisposable
 
 	public static String Filename_GetExtension(String path_and_filename)
 	{
-		String filename = Path.GetFileName(path_and_filename);
-		String result = Filename_GetExtension(Path.GetDirectoryName(path_and_filename), filename);
-		return result;
+		return Filename_GetExtension(Path.GetDirectoryName(path_and_filename), Path.GetFileName(path_and_filename));
 	}
 
 	/// <summary>
@@ -91,32 +86,23 @@ public partial class Utils_File : IDisposable
 	/// </summary>
 	public static String Filename_GetExtension(String path, String filename)
 	{
-		String text3;
-		if (path == null || filename == null)
+		String extension = null;
+		if (path != null && filename != null)
 		{
-			text3 = null;
-		}
-		else
-		{
-			String text = null;
-			String[] array = null;
-			array = Filename_GetList(path, FileKeepPath.NO, FileKeepExt.YES);
-			bool flag3 = array != null;
-			if (flag3)
+			String[] array = Filename_GetList(path, FileKeepPath.NO, FileKeepExt.YES);
+			if (array != null)
 			{
 				for (int i = 0; i < array.Length; i++)
 				{
-					bool flag4 = String.Compare(filename, Path.GetFileNameWithoutExtension(array[i])) == 0;
-					if (flag4)
+					if (String.Compare(filename, Path.GetFileNameWithoutExtension(array[i])) == 0)
 					{
-						text = Path.GetExtension(array[i]);
+						extension = Path.GetExtension(array[i]);
 						break;
 					}
 				}
 			}
-			text3 = text;
 		}
-		return text3;
+		return extension;
 	}
 
 	public static bool File_Copy(String src_path, String src_filename, String dest_path)
@@ -127,11 +113,7 @@ public partial class Utils_File : IDisposable
 
 	public static bool File_Copy(String src_path_and_filename, String dest_path)
 	{
-		String text = null;
-		String text2 = null;
-		text = Path.GetDirectoryName(src_path_and_filename);
-		text2 = Path.GetFileName(src_path_and_filename);
-		return File_Copy(text, text2, dest_path);
+		return File_Copy(Path.GetDirectoryName(src_path_and_filename), Path.GetFileName(src_path_and_filename), dest_path);
 	}
 
 	/// <summary>
@@ -184,8 +166,7 @@ public partial class Utils_File : IDisposable
 
 	public static ZipFile Zip_Create()
 	{
-		ZipFile zipFile = new ZipFile();
-		return zipFile;
+		return new ZipFile();
 	}
 
 	/// <summary>
@@ -193,8 +174,7 @@ public partial class Utils_File : IDisposable
 	/// </summary>
 	public static void Zip_AddItem(ZipFile zip_file, String path)
 	{
-		bool flag = path != null;
-		if (flag)
+		if (path != null)
 		{
 			zip_file.AddItem(path);
 		}
@@ -205,8 +185,7 @@ public partial class Utils_File : IDisposable
 	/// </summary>
 	public static void Zip_Save(ZipFile zip_file, String path_and_filename)
 	{
-		bool flag = path_and_filename != null;
-		if (flag)
+		if (path_and_filename != null)
 		{
 			zip_file.Save(path_and_filename);
 		}

@@ -437,8 +437,6 @@ namespace PF1_FUD
         /// </summary>
         bool Bootloader_Invoke()
         {
-            bool successful = true;
-
             status_log.Add("-Bootloader Invoke-");
             task_mgr.bootloader_invoked = false;
 
@@ -446,7 +444,7 @@ namespace PF1_FUD
             {
                 pf1_port.Com_Write_Force(task_mgr.pf1_comport);
 
-                if (pf1_port.Port_Open_Test() == successful)
+                if (pf1_port.Port_Open_Test() == true)
                 {
                     pf1_port.Tx_Command("INVOKE_BOOTLOADER");
 
@@ -506,7 +504,6 @@ namespace PF1_FUD
         /// </summary>
         private void gui_timer_Tick(object sender, EventArgs e)
         {
-            bool bool_true = true;
             string user_msg = task_mgr.user_msg;
 
             if (user_msg_label.Text != user_msg)
@@ -519,12 +516,12 @@ namespace PF1_FUD
                 case MAIN_TASK.IDLE:
 
                     // Update needs both a found device and a version mismatch.
-                    if ((task_mgr.pf1_found == bool_true) && (task_mgr.pf1_update_available == bool_true))
+                    if ((task_mgr.pf1_found == true) && (task_mgr.pf1_update_available == true))
                     {
                         update_pf1_button.Enabled = true;
                     }
 
-                    if (task_mgr.bin_file_found == bool_true)
+                    if (task_mgr.bin_file_found == true)
                     {
                         find_pf1_button.Enabled = true;
                     }
