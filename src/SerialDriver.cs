@@ -1419,9 +1419,9 @@ partial class SerialDriver : IDisposable
   /// </summary>
   /// <remarks>
   /// gui_only - transparent mode can optionaly have port open/close controls removed.
-  /// status_log_in_asciim - if messages are in ascii or as a decimal number.
+  /// status_log_in_ascii - if messages are in ascii or as a decimal number.
   /// </remarks>
-  private void Init(string _name, bool _status_log_in_asciim, SD_GUI_ONLY _gui_only)
+  private void Init(string _name, bool _status_log_in_ascii, SD_GUI_ONLY _gui_only)
   {
     // Order matters here. The timer and triggers exist before any setter starts them, and
     // status_log exists before ComSelect_Update logs. Config_Load runs before Gui_Create reads
@@ -1453,7 +1453,7 @@ partial class SerialDriver : IDisposable
     // A write that cannot finish within 500 ms throws a TimeoutException.
     serial_port.WriteTimeout   = 500;
     status_log                 = new StatusLog( name, 100 );
-    status_log_in_ascii        = _status_log_in_asciim;
+    status_log_in_ascii        = _status_log_in_ascii;
     cfg_file                   = new ConfigFile( name );
     Config_Load();
 
@@ -1528,7 +1528,7 @@ partial class SerialDriver : IDisposable
     // is closed before the controls are disposed because Port_Close touches com_select and the UI
     // timer.
     if(disposing){
-        if(Thread1 != null) {((IDisposable)Thread1).Dispose ();}
+        if(Thread1 != null) {Thread1.Dispose ();}
         Config_Save();
         //
         try{if(serial_port.IsOpen == true ) {Port_Close();}}
@@ -1538,27 +1538,27 @@ partial class SerialDriver : IDisposable
           if( e is IDisposable) {((IDisposable)e).Dispose(); }
         }//try
         //
-        if(status_log != null) {((IDisposable)status_log).Dispose ();}
-        if(cfg_file != null) {((IDisposable)cfg_file).Dispose ();}
+        if(status_log != null) {status_log.Dispose ();}
+        if(cfg_file != null) {cfg_file.Dispose ();}
 
-        if(utils != null) {((IDisposable)utils).Dispose ();}
-        if(baud_select != null) {((IDisposable)baud_select).Dispose ();}
-        if(bitprotocol_select != null) {((IDisposable)bitprotocol_select).Dispose ();}
-        if(com_select != null) {((IDisposable)com_select).Dispose ();}
-        if(label_baud_select != null) {((IDisposable)label_baud_select).Dispose ();}
-        if(label_bitprotocol_select != null) {((IDisposable)label_bitprotocol_select).Dispose ();}
-        if(label_com_select != null) {((IDisposable)label_com_select).Dispose ();}
-        if(ok_button != null) {((IDisposable)ok_button).Dispose ();}
-        if(open_close_button != null) {((IDisposable)open_close_button).Dispose ();}
-        if(refresh_button != null) {((IDisposable)refresh_button).Dispose ();}
-        if(show_log_button != null) {((IDisposable)show_log_button).Dispose ();}
-        if(ui_update_timer != null) {((IDisposable)ui_update_timer).Dispose ();}
-        if(tableLayoutPanel != null) {((IDisposable)tableLayoutPanel).Dispose ();}
+        if(utils != null) {utils.Dispose ();}
+        if(baud_select != null) {baud_select.Dispose ();}
+        if(bitprotocol_select != null) {bitprotocol_select.Dispose ();}
+        if(com_select != null) {com_select.Dispose ();}
+        if(label_baud_select != null) {label_baud_select.Dispose ();}
+        if(label_bitprotocol_select != null) {label_bitprotocol_select.Dispose ();}
+        if(label_com_select != null) {label_com_select.Dispose ();}
+        if(ok_button != null) {ok_button.Dispose ();}
+        if(open_close_button != null) {open_close_button.Dispose ();}
+        if(refresh_button != null) {refresh_button.Dispose ();}
+        if(show_log_button != null) {show_log_button.Dispose ();}
+        if(ui_update_timer != null) {ui_update_timer.Dispose ();}
+        if(tableLayoutPanel != null) {tableLayoutPanel.Dispose ();}
         if(components != null) {components.Dispose ();}
-        if(form != null) {((IDisposable)form).Dispose ();}
+        if(form != null) {form.Dispose ();}
         tx_buf = null;
         // The SerialPort object is disposed last, after every user of it has been released.
-        if(serial_port != null) {((IDisposable)serial_port).Dispose ();}
+        if(serial_port != null) {serial_port.Dispose ();}
     }
   } // Dispose()
 
