@@ -148,44 +148,33 @@ public class ConfigFile : IDisposable
 	public bool ReadKeyBool(String key, bool default_value)
 	{
 		// Reads back the "True" or "False" that WriteKeyBool stores.
-		bool result = Convert.ToBoolean(ReadKeyStr(key, Convert.ToString(default_value)));
-		return result;
+		return Convert.ToBoolean(ReadKeyStr(key, Convert.ToString(default_value)));
 	}
 
 	public int ReadKeyInt(String key, int default_value)
 	{
 		// The default goes through the same string path as stored values; a stored value that is
 		// not an integer makes Convert.ToInt32 throw FormatException.
-		int result = Convert.ToInt32(ReadKeyStr(key, Convert.ToString(default_value)));
-		return result;
+		return Convert.ToInt32(ReadKeyStr(key, Convert.ToString(default_value)));
 	}
 
 	public float ReadKeyFloat(String key, float default_value)
 	{
 		// Conversion both ways uses the current culture, so a value saved as "1,5" under one
 		// culture may not parse under another.
-		float result = Convert.ToSingle(ReadKeyStr(key, Convert.ToString(default_value)));
-		return result;
+		return Convert.ToSingle(ReadKeyStr(key, Convert.ToString(default_value)));
 	}
 
 	public String[] ReadTextLines(String text_block_name)
 	{
-		ArrayList arrayList = null;
-		String[] array = null;
-		String path = null;
 		// Text blocks are stored as "<name> - <block>.txt" in the config folder, and null is
 		// returned when Utils_File.File_Text_ReadAll yields null.
-		path = cfg_path + "\\" + name + " - " + text_block_name + ".txt";
-		arrayList = Utils_File.File_Text_ReadAll(path);
-		if (arrayList != null)
+		ArrayList lines = Utils_File.File_Text_ReadAll(cfg_path + "\\" + name + " - " + text_block_name + ".txt");
+		if (lines == null)
 		{
-			array = (String[])arrayList.ToArray(typeof(String));
+			return null;
 		}
-		else
-		{
-			array = null;
-		}
-		return array;
+		return (String[])lines.ToArray(typeof(String));
 	}
 
 	public void WriteKeyStr(String key, String value)

@@ -2078,8 +2078,7 @@ public partial class Utils : IDisposable
 	{
 		// Computes the CRC over the whole array. A null array throws on data.Length here before
 		// the null check in the other overload is reached.
-		int result = Crc16(data, data.Length);
-		return result;
+		return Crc16(data, data.Length);
 	}
     /// <summary>
     /// Table-driven 16-bit CRC over the first length bytes, with the running value held as two
