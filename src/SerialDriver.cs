@@ -191,7 +191,7 @@ partial class SerialDriver : IDisposable
     //
     if ( rx_errors == 1 || (rx_errors & 0xFF) == 0xFF ) {callback_to_parent.raise_EventHandler(SD_CALLBACK_CMD.CONFIG_OR_STATUS_CHANGED);}
     //
-    status=(Int32)SD_STATUS.ERROR;
+    status=SD_STATUS.ERROR;
   } // serial_port_ErrorReceived()
 
   //---------------------------------------------------------
@@ -253,7 +253,7 @@ partial class SerialDriver : IDisposable
         {
           // Any status other than NOT_READY means the exchange is finished, so the loop exits and
           // RunWorkerCompleted follows.
-          if( status == (Int32)SD_STATUS.NOT_READY)
+          if( status == SD_STATUS.NOT_READY)
           {
             if( tx_mode != (Int32)SD_TX_MODE.READY_TO_USE)
             {
@@ -271,23 +271,23 @@ partial class SerialDriver : IDisposable
               // Rx_Manager returns the new status. NOT_READY keeps the loop going, and anything
               // else ends it at the next status check.
               status = Rx_Manager();
-              if( status == (Int32)SD_STATUS.NOT_READY)
+              if( status == SD_STATUS.NOT_READY)
               {
                 // This sleep is what makes one pass worth 10 ms to the countdowns in Rx_Manager.
                 System.Threading.Thread.Sleep(10);
               } // if
             } // if ( tx_mode != (Int32)SD_TX_MODE.READY_TO_USE) else
-          } // if ( status == (Int32)SD_STATUS.NOT_READY)
+          } // if ( status == SD_STATUS.NOT_READY)
           else
           {
             break;
-          } // if ( status == (Int32)SD_STATUS.NOT_READY)
+          } // if ( status == SD_STATUS.NOT_READY)
         } // jalratia_l1_maintenance_mode else
       } // if( serial_port.IsOpen == true )
       else 
       {
         // The port closed under the loop, so the exchange cannot finish.
-        status = (int)SD_STATUS.ERROR;
+        status = SD_STATUS.ERROR;
         break;
       } // if( serial_port.IsOpen == true ) else
 			// Cancellation is checked once per pass, after that pass's work, which is how
@@ -327,13 +327,13 @@ partial class SerialDriver : IDisposable
       }
     }
     //
-    if( status == (Int32)SD_STATUS.NOT_READY)
+    if( status == SD_STATUS.NOT_READY)
     {
       // A run that ended still NOT_READY, through a cancel or an exception, is reported as ERROR
       // so that Status gives a final answer once the worker is idle.
-      status =(Int32)SD_STATUS.ERROR;
+      status =SD_STATUS.ERROR;
     }
-    if( status == (Int32)SD_STATUS.ERROR)
+    if( status == SD_STATUS.ERROR)
     {
       status_log.Add("Failure");         
       // rx_buf.Length is the number of bytes received before the failure.
@@ -1302,7 +1302,7 @@ partial class SerialDriver : IDisposable
       // of 1000, holding 990 bytes and seeing 20 more gives ERROR without reading them.
       if( (rx_buf.Length + size) > rx_max_chars && rx_multiple_chunks == false )
       {
-        return ( (int)SD_STATUS.ERROR );
+        return ( SD_STATUS.ERROR );
       }
       // ---
       rx_timeout_cnt = rx_char_timeout;
@@ -1322,7 +1322,7 @@ partial class SerialDriver : IDisposable
         status_log.Add("Rx_Manager() - Exception");
         if (e is IDisposable) {((IDisposable)e).Dispose();}
         // A read failure ends the receive with ERROR.
-        result = (int)SD_STATUS.ERROR;
+        result = SD_STATUS.ERROR;
         return ( result );
       } // try/catch
       //  
@@ -1342,7 +1342,7 @@ partial class SerialDriver : IDisposable
           {
             if( rx_multiple_chunks == USE0 )
             {
-              return((int)SD_STATUS.READY_TO_USE);
+              return(SD_STATUS.READY_TO_USE);
             }
             lock (rx_chunks)
             {
@@ -1373,7 +1373,7 @@ partial class SerialDriver : IDisposable
       // waiting.
       if( ( rx_str_timeout == 0 ) && ( rx_char_timeout == 0 ) )
       {
-        return((int)SD_STATUS.READY_TO_USE);
+        return(SD_STATUS.READY_TO_USE);
       } // if( status ==
 
       // Each empty pass takes 10 ms off the countdown. Example: a 50 ms char timeout goes to 40,
@@ -1395,7 +1395,7 @@ partial class SerialDriver : IDisposable
               rx_chunks.Add(rx_buf);
             }// lock
           } // if( rx_multiple_chunks == USE1 )
-          return((int)SD_STATUS.READY_TO_USE);
+          return(SD_STATUS.READY_TO_USE);
         } // if( rx_term.Length == 0 )
         else 
         {
@@ -1403,12 +1403,12 @@ partial class SerialDriver : IDisposable
           // the countdown stays below 10 and the loop keeps waiting.
           if (rx_multiple_chunks == USE0 )
           {
-            return( (int)SD_STATUS.ERROR );
+            return( SD_STATUS.ERROR );
           }
         } // if( rx_term.Length == 0 ) else
       } // if( rx_timeout_cnt 
     } // if( serial_port.BytesToRead > 0 ) else
-    return( (int)SD_STATUS.NOT_READY );
+    return( SD_STATUS.NOT_READY );
   } // Rx_Manager()
 
   //-------------------------------------------------------------
@@ -1469,7 +1469,7 @@ partial class SerialDriver : IDisposable
     jalratia_l1_maintenance_sync_cnt=0;
     rx_buf                     = new byte[0];
     // IDLE tells Status callers that no exchange has started yet.
-    status                     = (Int32)SD_STATUS.IDLE;
+    status                     = SD_STATUS.IDLE;
     //
     Gui_Create();
 
@@ -1576,7 +1576,7 @@ partial class SerialDriver : IDisposable
     //
     Rx_String_Timeout_Start();
     //
-    status                    = (Int32)SD_STATUS.NOT_READY;
+    status                    = SD_STATUS.NOT_READY;
   } // Rx_Prepare()
 
   #region PublicInterface
@@ -2034,7 +2034,7 @@ partial class SerialDriver : IDisposable
     // An empty buffer marks the run as ERROR, and nothing is sent or started.
     if(tx_head == 0 )
     {
-      status = (Int32)SD_STATUS.ERROR;
+      status = SD_STATUS.ERROR;
       return;
     } // if tx_head == 0
     //
@@ -2063,7 +2063,7 @@ partial class SerialDriver : IDisposable
     {
       status_log.Add("Tx_Trigger() - Unexpected Thread already busy error");
       // A worker that is still running from an earlier exchange makes this send fail.
-      status = (Int32)SD_STATUS.ERROR;
+      status = SD_STATUS.ERROR;
     } // if (Thread1.IsBusy == false) else
     //
     serial_port_Enable_ErrorReceived();
@@ -2175,7 +2175,7 @@ partial class SerialDriver : IDisposable
     Rx_String_Timeout_Start();
     // READY_TO_USE skips the send stage, so the worker goes straight to Rx_Manager.
     tx_mode = (byte)SD_TX_MODE.READY_TO_USE;
-    status=(Int32)SD_STATUS.NOT_READY;
+    status=SD_STATUS.NOT_READY;
     // This must be set after Reset, which clears it.
     rx_multiple_chunks = true;
     //
@@ -2188,7 +2188,7 @@ partial class SerialDriver : IDisposable
     } // if (Thread1.IsBusy != true)
     else
     {
-      status=(Int32)SD_STATUS.ERROR;
+      status=SD_STATUS.ERROR;
     } // if (Thread1.IsBusy != true)
   } // Rx_MultipleChunks_Start()
 
@@ -2209,7 +2209,7 @@ partial class SerialDriver : IDisposable
     Rx_Timeouts(1000, 1000);
     Rx_String_Timeout_Start();
     tx_mode = (byte)SD_TX_MODE.READY_TO_USE;
-    status=(Int32)SD_STATUS.NOT_READY;
+    status=SD_STATUS.NOT_READY;
     rx_multiple_chunks = true;
 
     if (Port_Open() == USE2)
@@ -2223,12 +2223,12 @@ partial class SerialDriver : IDisposable
       } // if (Thread1.IsBusy != true)
       else
       {
-        status=(Int32)SD_STATUS.ERROR;
+        status=SD_STATUS.ERROR;
       } // if (Thread1.IsBusy != true)
     }
     else
     {
-      status=(Int32)SD_STATUS.ERROR;
+      status=SD_STATUS.ERROR;
     }
 
 
@@ -2267,7 +2267,7 @@ partial class SerialDriver : IDisposable
     serial_port.ReceivedBytesThreshold = 3;
     rx_errors = 0;
     jalratia_l1_maintenance_mode = true;
-    status=(Int32)SD_STATUS.NOT_READY;
+    status=SD_STATUS.NOT_READY;
     // This flag makes the worker drop symbols until the first underscore.
     jalratia_l1_maintenance_first_packet = true;
     if( Thread1.IsBusy == false )
@@ -2276,7 +2276,7 @@ partial class SerialDriver : IDisposable
     } // if (Thread1.IsBusy != true)
     else
     {
-      status=(Int32)SD_STATUS.ERROR;
+      status=SD_STATUS.ERROR;
     } // if (Thread1.IsBusy != true)
   } // JalratiaL1Maintenance_RxStart()
 
@@ -2423,7 +2423,7 @@ partial class SerialDriver : IDisposable
     // is the final status, or IDLE after Reset.
     if( Thread1.IsBusy == USE5 )
     {
-      return((int)SD_STATUS.NOT_READY);
+      return(SD_STATUS.NOT_READY);
     } // if
     return(status);
   } // Status()
@@ -2578,7 +2578,7 @@ partial class SerialDriver : IDisposable
     jalratia_l1_maintenance_mode=false;
     rx_multiple_chunks = false;
     rx_chunks.Clear();
-    status = (Int32)SD_STATUS.IDLE;
+    status = SD_STATUS.IDLE;
 
     while( (serial_port.IsOpen == (bool)USE2 ) &&
            (serial_port != null )              &&
@@ -2608,10 +2608,10 @@ partial class SerialDriver : IDisposable
     } // if (Thread1.IsBusy == USE2)
     else
     {
-      if( status == (Int32)SD_STATUS.NOT_READY)
+      if( status == SD_STATUS.NOT_READY)
       {
-        status =(Int32)SD_STATUS.ERROR;
-      } // if( status == (Int32)SD_STATUS.NOT_READY)
+        status =SD_STATUS.ERROR;
+      } // if( status == SD_STATUS.NOT_READY)
       Port_Close();
     } // if (Thread1.IsBusy == USE2)
   } // Sleep()
