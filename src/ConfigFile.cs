@@ -112,16 +112,6 @@ public class ConfigFile : IDisposable
 		// Saving here is what persists changes, so settings written after the last explicit save
 		// are kept only if Dispose runs.
 		SaveToFile();
-		IDisposable disposable = cfg_keys as IDisposable;
-		if (disposable != null)
-		{
-			disposable.Dispose();
-		}
-		IDisposable disposable2 = cfg_values as IDisposable;
-		if (disposable2 != null)
-		{
-			disposable2.Dispose();
-		}
 	}
 
 	/// <summary>
