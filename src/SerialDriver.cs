@@ -299,7 +299,6 @@ partial class SerialDriver : IDisposable
 				break;
 			} // if (Thread1.CancellationPending == true)
 		} // while (true)
-
   } // Thread1_DoWork()
 
   //---------------------------------------------------------------
@@ -621,7 +620,6 @@ partial class SerialDriver : IDisposable
     } // if
 
     str_to_add = null;
-
   } // JalratiaL1Maintenance_PacketsProcess()
 
 

@@ -98,7 +98,6 @@ public class SerialDriverConfigForm : IDisposable
 			Comports_UpdateList();
 			comport_comboBox.Custom_SelectItem_ByExactString(item);
 		}
-
 	}
 //-----------------------------------------------------------------------------
 	private void Gui_Create()
@@ -201,7 +200,6 @@ public class SerialDriverConfigForm : IDisposable
 		// Resume auto-layout of tlp
 		tlp.Custom_ResumeLayout();
 		form.Custom_ResumeLayout();
-
 	}
 //-----------------------------------------------------------------------------
 	private void Config_Load(SerialDrv_Config cfg_defaults, SD_CFG_LOCKS cfg_locks)

@@ -36,7 +36,6 @@ namespace PF1_FUD
                     {
                         components.Dispose();
                     }
-
                 }
                 finally
                 {

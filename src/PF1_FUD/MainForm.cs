@@ -210,7 +210,6 @@ namespace PF1_FUD
                         Gui_Do(() => user_msg_label.ForeColor = Color.Red);
                         task_mgr.user_msg = "Firmware write FAILED";
                     }
-
                 }
                 else
                 {
@@ -219,7 +218,6 @@ namespace PF1_FUD
                                         "2. Reconnect PF1 USB\r\n" +
                                         "3. Wait a few seconds\r\n" +
                                         "4. Click - Find PF1";
-
                 }
             }
         }
@@ -267,7 +265,6 @@ namespace PF1_FUD
                                         "2. Reconnect PF1 USB\r\n" +
                                         "3. Wait a few seconds\r\n" +
                                         "4. Click - Find PF1";
-
                 }
                 else
                 {
@@ -530,7 +527,6 @@ namespace PF1_FUD
                 default:
                     break;
             }
-
         }
 
         /// <summary>
@@ -559,7 +555,6 @@ namespace PF1_FUD
             {
                 status_log.Gui_Show();
             }
-
         }
     }
 }
